@@ -1,0 +1,4 @@
+using TMPro;
+using ElroRio;
+using UnityEngine;
+using UnityEngine.UI;

@@ -1,0 +1,10 @@
+using UnityEngine;
+using TMPro;
+
+/// <summary>
+/// Unity adds a TMP_InputField when this component is added, so one is always present beside it.
+/// </summary>
+[RequireComponent(typeof(TMP_InputField))]
+public class InputfieldFocused : MonoBehaviour
+{
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+using TMPro;
+
+/// <summary>
+/// A MonoBehaviour, so its instance exists only while it is attached to a GameObject.
+/// </summary>
+public class MicrophonePicker : MonoBehaviour
+{
+}

@@ -1,0 +1,10 @@
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+/// <summary>
+/// The class name differs from the file name, so Unity cannot add it from this script asset.
+/// </summary>
+public class TabNavigation : MonoBehaviour
+{
+}

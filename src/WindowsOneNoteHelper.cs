@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Not a MonoBehaviour, so it is created with new and does not follow the Unity lifecycle.
+/// </summary>
+public class WindowsOneNoteHelper
+{
+}
