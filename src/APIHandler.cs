@@ -10,9 +10,9 @@ using UnityEngine.SceneManagement;
 using TMPro;
 using System.Linq;
 
-public class APIHandler : MonoBehaviour
+public partial class APIHandler : MonoBehaviour
 {
-    const string Url = "https://api.classroom.example/api/";
+    static readonly string Url = Service.baseUri;
 
     [Header("LoginUIFields")]
     public InputField loginEmailField;
@@ -123,7 +123,7 @@ public class APIHandler : MonoBehaviour
 
     IEnumerator GetSchool()
     {
-        string url = "https://api.classroom.example/api/schools";
+        string url = Url + Service.schools;
         Debug.Log("get class url = " + url);
         UnityWebRequest request = UnityWebRequest.Get(url);
         yield return request.SendWebRequest();
@@ -308,6 +308,7 @@ public class APIHandler : MonoBehaviour
         
         rememberme.sprite = rememberMe ? remembermeSprite[0] : remembermeSprite[1];
         CheckRememberedUser();
+        StartCoroutine(GetSchool());
         InvokeRepeating("SetDateTime", 1f, 1f);
         Debug.Log("current version" + Application.version);
     }

@@ -1,4 +1,3 @@
 using TMPro;
-using ElroRio;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,4 +1,3 @@
-using ElroRio;
 using TMPro;
 using UnityEngine;
 

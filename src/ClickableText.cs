@@ -3,7 +3,6 @@ using UnityEngine.EventSystems;
 using TMPro;
 using static ClassInfo;
 using System.Net.Http;
-using AOT;
 using System.Globalization; // optional, helps with number formatting
 
 /// <summary>
@@ -12,4 +11,18 @@ using System.Globalization; // optional, helps with number formatting
 /// </summary>
 public class ClickableText : MonoBehaviour, IPointerClickHandler, IPointerEnterHandler, IPointerExitHandler
 {
+    public void OnPointerClick(PointerEventData eventData)
+    {
+        Debug.Log("Clicked: " + GetComponent<TMP_Text>().text);
+    }
+
+    public void OnPointerEnter(PointerEventData eventData)
+    {
+        GetComponent<TMP_Text>().fontStyle = FontStyles.Underline;
+    }
+
+    public void OnPointerExit(PointerEventData eventData)
+    {
+        GetComponent<TMP_Text>().fontStyle = FontStyles.Normal;
+    }
 }

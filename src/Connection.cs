@@ -7,7 +7,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 
-public class Connection : MonoBehaviour
+public partial class Connection : MonoBehaviour
 {
     public static Connection instance;
     private WebSocket websocket;
@@ -60,7 +60,7 @@ public class Connection : MonoBehaviour
 
     private IEnumerator InitWebSocket()
     {
-        websocket = new WebSocket("ws://api.solvenex.com:6001/app/YOUR_APP_KEY");
+        websocket = new WebSocket(Service.socketUri + "app/YOUR_APP_KEY");
 
         // ✅ OnOpen
         websocket.OnOpen += () =>
@@ -241,7 +241,7 @@ public class Connection : MonoBehaviour
 
     public IEnumerator AuthConnection()
     {
-        string url = "https://api.solvenex.com/broadcasting/auth";
+        string url = Service.host + "/broadcasting/auth";
 
         var data = new
         {
@@ -332,7 +332,7 @@ public class Connection : MonoBehaviour
         subsCibedID = classId;
 
 
-        string url = "https://api.solvenex.com/api/active-class?socket_id=" + socketId;
+        string url = Service.baseUri + Service.activeClass + "?socket_id=" + socketId;
         Debug.Log("api url is" + url);
 
         using (UnityWebRequest req = UnityWebRequest.Get(url))
@@ -369,7 +369,7 @@ public class Connection : MonoBehaviour
 
     public IEnumerator GetActiveClassAgain()
     {
-        string url = "https://api.solvenex.com/api/active-class?socket_id=" + socketId;
+        string url = Service.baseUri + Service.activeClass + "?socket_id=" + socketId;
         Debug.Log("api url is" + url);
 
         using (UnityWebRequest req = UnityWebRequest.Get(url))
@@ -392,7 +392,7 @@ public class Connection : MonoBehaviour
 
     public IEnumerator SetActiveClass(int classId)
     {
-        string url = "https://api.solvenex.com/api/active-class";
+        string url = Service.baseUri + Service.activeClass;
 
         var body = new
         {
@@ -421,7 +421,7 @@ public class Connection : MonoBehaviour
 
     public IEnumerator DeleteActiveClass()
     {
-        string url = "https://api.solvenex.com/api/active-class?socket_id=" + socketId;
+        string url = Service.baseUri + Service.activeClass + "?socket_id=" + socketId;
 
         using (UnityWebRequest req = UnityWebRequest.Delete(url))
         {

@@ -5,11 +5,11 @@ using System.Text;
 using NativeWebSocket;
 using System.Threading.Tasks;
 
-public class DeepgramTranscription : MonoBehaviour
+public partial class DeepgramTranscription : MonoBehaviour
 {
     private WebSocket ws;
     private string deepgramAPIKey = "YOUR_DEEPGRAM_API_KEY";  // Replace with your Deepgram API key
-    private string deepgramEndpoint = "wss://api.deepgram.com/v1/listen?access_token=";  // WebSocket URL for streaming
+    private string deepgramEndpoint = Service.deepgramUri + "v1/listen?access_token=";  // WebSocket URL for streaming
     private AudioSource audioSource;
     private bool isRecording = false;
 

@@ -3,11 +3,10 @@ using UnityEngine.UI;
 using UnityEngine.Networking;
 using static ClassInfo;
 using Newtonsoft.Json;
-using SmartPasswordUI;
 
 /// <summary>
 /// A MonoBehaviour, so Unity creates it on a GameObject and it must not be created with new.
 /// </summary>
-public class GetLectures : MonoBehaviour
+public partial class GetLectures : MonoBehaviour
 {
 }

@@ -46,7 +46,7 @@ public class LectureResponse
     public string[] assigned_classes;
 }
 
-public class GetLectures : MonoBehaviour
+public partial class GetLectures : MonoBehaviour
 {
     public static GetLectures instance;
     public LectureResponse currentResponse;
@@ -92,7 +92,7 @@ public class GetLectures : MonoBehaviour
         isRequestRunning = true;
 
         string endpoint = role == "teacher" ? "lectures/teacher" : "lectures/student";
-        string url = $"https://api.solvenex.com/api/{endpoint}?user_id={UnityWebRequest.EscapeURL(userId)}";
+        string url = $"{Service.baseUri}{endpoint}?user_id={UnityWebRequest.EscapeURL(userId)}";
 
         using (UnityWebRequest request = UnityWebRequest.Get(url))
         {

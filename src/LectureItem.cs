@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 
-public class LectureItem : MonoBehaviour
+public partial class LectureItem : MonoBehaviour
 {
     public string descreption;
     public GameObject prmotScreen;

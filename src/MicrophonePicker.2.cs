@@ -4,6 +4,6 @@ using TMPro;
 /// <summary>
 /// A MonoBehaviour, so its instance exists only while it is attached to a GameObject.
 /// </summary>
-public class MicrophonePicker : MonoBehaviour
+public partial class MicrophonePicker : MonoBehaviour
 {
 }

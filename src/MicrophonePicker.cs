@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
 
-public class MicrophonePicker : MonoBehaviour
+public partial class MicrophonePicker : MonoBehaviour
 {
     public Dropdown microphoneDropdown;
     private List<string> availableMicrophones = new List<string>();

@@ -1,11 +1,10 @@
 using Newtonsoft.Json;
 using static ClassInfo;
-using SmartPasswordUI;
 using UnityEngine;
 
 /// <summary>
 /// The class name differs from the file name, so Unity cannot add it from this script asset.
 /// </summary>
-public class PerviousLecture : MonoBehaviour
+public partial class PerviousLecture : MonoBehaviour
 {
 }

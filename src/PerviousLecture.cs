@@ -7,20 +7,16 @@ using System;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using UnityEngine.Networking;
-using UnityEngine.Audio;
-using static LocaleDetectionContinuous;
 using UnityEngine.EventSystems;
 using System.Diagnostics;
 using UnityEngine.SceneManagement;
-using static TranscriptionStreamer;
-using static VoiceStreamClient;
 using Debug = UnityEngine.Debug;
 
 /// <summary>
 /// Click handler on a lecture item that opens the transcript screen, either live for an ongoing
 /// lecture or from the stored description.
 /// </summary>
-public class PerviousLecture : MonoBehaviour
+public partial class PerviousLecture : MonoBehaviour
 {
     public string descreption;
     public GameObject prmotScreen;

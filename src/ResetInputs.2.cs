@@ -5,6 +5,6 @@ using TMPro;
 /// <summary>
 /// A MonoBehaviour, so Unity creates it when it is attached to a GameObject, never through new.
 /// </summary>
-public class ResetInputs : MonoBehaviour
+public partial class ResetInputs : MonoBehaviour
 {
 }

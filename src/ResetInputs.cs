@@ -5,7 +5,7 @@ using UnityEngine.UI;
 /// Empties the listed input fields each time this object becomes active, so a reopened form starts
 /// blank.
 /// </summary>
-public class ResetInputs : MonoBehaviour
+public partial class ResetInputs : MonoBehaviour
 {
     public InputField[] inputFields; 
 

@@ -1,5 +1,4 @@
 using System.Diagnostics;
-using GoogleDriveSync;
 using UnityEngine;
 using UnityEngine.Networking;
 using Debug = UnityEngine.Debug;
@@ -8,10 +7,6 @@ using Newtonsoft.Json;
 using System.Security.Policy;
 using TMPro;
 using static Connection;
-using DG.Tweening;
-using static ReceivingMessage;
-using Endel.NativeWebSocket;
-using ROSBridgeLib.custom_msgs;
 
 #if UNITY_IOS && !UNITY_EDITOR
 using System.Net.Sockets;

@@ -5,6 +5,6 @@ using UnityEngine.EventSystems;
 /// <summary>
 /// The class name differs from the file name, so Unity cannot add it from this script asset.
 /// </summary>
-public class TabNavigation : MonoBehaviour
+public partial class TabNavigation : MonoBehaviour
 {
 }

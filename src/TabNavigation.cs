@@ -7,7 +7,7 @@ using UnityEngine.EventSystems;
 /// Keyboard navigation for the login form, with Enter submitting once email and password are both
 /// filled in.
 /// </summary>
-public class TabNavigation : MonoBehaviour
+public partial class TabNavigation : MonoBehaviour
 {
     [Header("UI References")]
     public InputField emailField;

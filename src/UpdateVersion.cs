@@ -24,7 +24,7 @@ public class UpdateVersion : MonoBehaviour
 
     System.Collections.IEnumerator GetVersion()
     {
-        string apiURL = "https://api.appservice.example/api/app-version";
+        string apiURL = Service.baseUri + Service.appversion;
         UnityWebRequest request = UnityWebRequest.Get(apiURL);
 
         yield return request.SendWebRequest();

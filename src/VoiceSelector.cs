@@ -1,7 +1,4 @@
 using UnityEngine;
-using ElevenLabs;
-using ElevenLabs.Voices;
-using ElevenLabs.Models;
 
 /// <summary>
 /// A MonoBehaviour, so Unity creates it on a GameObject and it must not be created with new.
