@@ -58,7 +58,20 @@ public static class Launcher
         {
             return true;
         }
-        string rest = line.Substring(words[0].Length).Trim();
+        try
+        {
+            return Act(words, line.Substring(words[0].Length).Trim());
+        }
+        catch (Exception e)
+        {
+            // As Unity's event system does, a handler's exception is logged and the app goes on.
+            Debug.LogException(e);
+            return true;
+        }
+    }
+
+    static bool Act(string[] words, string rest)
+    {
         switch (words[0])
         {
             case "quit":
@@ -106,7 +119,7 @@ public static class Launcher
                 Player.Frame();
                 break;
             default:
-                Console.WriteLine("Unknown action: " + line);
+                Console.WriteLine("Unknown action: " + words[0]);
                 break;
         }
         return true;

@@ -96,8 +96,10 @@ public static class Scenes
         registerNavigation.selectSchool = api.teacherschoolName = Dropdown("teacherschoolName", teacher);
         api.teacherschoolCode = TmpDropdown("teacherschoolCode", teacher);
         registerNavigation.selectClass = TextButton("selectClass", teacher, "Vælg klasser", teacherRegistration.onClickToggle);
+        // The class lists stay active, as GetComponentInChildren finds a new class button's label only there.
         teacherRegistration.SubjectPannel = Node("TeacherClassPanel", teacher, false);
-        teacherRegistration.parents = new[] { Node("TeacherClassList", teacherRegistration.SubjectPannel.transform).transform };
+        teacherRegistration.subjectText = Label("subjectText", teacherRegistration.SubjectPannel.transform, "Vælg dine klasser");
+        teacherRegistration.parents = new[] { Node("TeacherClassList", teacher).transform };
         registerNavigation.passwordField = api.teacherpasswordRegistField = Field("teacherpasswordRegistField", teacher, true);
         Image teacherEye = null;
         registerNavigation.showPasswordButton = ImageButton("TeacherShowPasswordButton", teacher, out teacherEye, () => api.ShowRegisterPassword(teacherEye));
@@ -147,7 +149,7 @@ public static class Scenes
         teacherDashboard.lectureItemPrefab.GetComponent<LectureItem>().colors = sentenceColors;
         TextButton("ClassesButton", dashboard, "Mine klasser", api.onClickToggle);
         api.SubjectPannel = Node("SubjectPannel", dashboard, false);
-        api.parents = Node("ClassList", api.SubjectPannel.transform).transform;
+        api.parents = Node("ClassList", dashboard).transform;
         TextButton("SaveClassesButton", api.SubjectPannel.transform, "Gem", api.CallingUpdate);
         TextButton("DeepgramRecordButton", dashboard, "Optag", deepgram.StartRecording);
         TextButton("DeepgramStopButton", dashboard, "Stop optagelse", deepgram.StopRecording);
