@@ -6,7 +6,9 @@ using System.Net.Http;
 using System.Net.Http.Json;
 using System.Runtime.CompilerServices;
 using System.Text.Json.Nodes;
+using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityStandIn;
 using Xunit;
 
@@ -74,6 +76,29 @@ public abstract class AppTest : IDisposable
 
     protected static bool Until(Func<bool> condition, double seconds = 5) => Player.RunUntil(condition, seconds);
 
+    /// <summary>
+    /// The message that APIHandler.LogMessage shows; waits until it is gone, as only one shows at a time.
+    /// </summary>
+    protected static string Message()
+    {
+        Until(() => Active("ErrorMessage(Clone)"));
+        string text = Shown("ErrorMessage(Clone)");
+        Until(() => !Active("ErrorMessage(Clone)"));
+        return text;
+    }
+
+    protected static GameObject Selected => EventSystem.current.currentSelectedGameObject;
+
+    /// <summary>
+    /// The lecture items in a dashboard's column for that day, top first.
+    /// </summary>
+    protected static List<GameObject> Items(string day) =>
+        Player.Find(day).transform.Cast<Transform>().Select(item => item.gameObject).Where(item => item.activeInHierarchy).ToList();
+
+    protected static string Subject(GameObject item) => item.transform.GetChild(2).GetComponent<TMP_Text>().text;
+
+    protected static readonly string Today = DateTime.Now.DayOfWeek.ToString();
+
     protected bool Logs(string text, double seconds = 5) => Until(() => log.Any(line => line.Contains(text)), seconds);
 
     // The backend, called straight, to set up accounts and lectures that a test doesn't go through itself.
@@ -90,10 +115,10 @@ public abstract class AppTest : IDisposable
         return JsonNode.Parse(text.Length == 0 ? "{}" : text);
     }
 
-    protected static string Teacher(string classes = "1,2")
+    protected static string Teacher(string classes = "1,2", string school_code = "SK1001")
     {
         string email = NewEmail("teacher");
-        Call(HttpMethod.Post, "/api/register", new { name = "Lærer " + accounts, email, password = "secret1", role = "teacher", school_code = "SK1001", classes });
+        Call(HttpMethod.Post, "/api/register", new { name = "Lærer " + accounts, email, password = "secret1", role = "teacher", school_code, classes });
         return email;
     }
 
@@ -109,8 +134,48 @@ public abstract class AppTest : IDisposable
     /// </summary>
     protected static JsonNode Session(string email) => Call(HttpMethod.Post, "/api/login", new { email, password = "secret1", force = true });
 
+    /// <summary>
+    /// Starts a lecture straight at the backend; the session's token and user id come back.
+    /// </summary>
+    protected static (string token, int id) StartLecture(string email, int classId)
+    {
+        JsonNode session = Session(email);
+        string token = (string)session["token"];
+        int id = (int)session["user"]["id"];
+        Call(HttpMethod.Post, "/api/lectures/start", new { title = "Matematik", class_id = classId, user_id = id, description = "" }, token);
+        return (token, id);
+    }
+
+    protected static void StopLecture((string token, int id) teacher, int classId, string description) =>
+        Call(HttpMethod.Post, "/api/lectures/stop", new { title = "Matematik", class_id = classId, user_id = teacher.id, description }, teacher.token);
+
+    /// <summary>
+    /// A plain login goes through (no 409) only once the user's sessions have ended.
+    /// </summary>
+    protected static bool LoggedOut(string email) => Call(HttpMethod.Post, "/api/login", new { email, password = "secret1" })["token"] != null;
+
+    protected static JsonNode Lectures(string email, string role = "teacher")
+    {
+        JsonNode session = Session(email);
+        return Call(HttpMethod.Get, $"/api/lectures/{role}?user_id={session["user"]["id"]}", null, (string)session["token"]);
+    }
+
     protected void LogIn(string email, string password = "secret1")
     {
         Do("type loginEmailField " + email, "type passwordField " + password, "click loginButton");
+    }
+}
+
+/// <summary>
+/// The dashboards show Monday to Friday only, so what goes through today's column waits for a weekday.
+/// </summary>
+public sealed class WeekdayFactAttribute : FactAttribute
+{
+    public WeekdayFactAttribute()
+    {
+        if (DateTime.Now.DayOfWeek == DayOfWeek.Saturday || DateTime.Now.DayOfWeek == DayOfWeek.Sunday)
+        {
+            Skip = "the dashboards show weekdays only";
+        }
     }
 }
