@@ -24,6 +24,11 @@ public abstract class AppTest : IDisposable
     public static readonly string Prefs = Path.Combine(Path.GetTempPath(), $"lecture-tests-{Environment.ProcessId}.playerprefs.json");
     static readonly HttpClient http = new HttpClient();
     static int accounts;
+    static readonly Dictionary<string, int> ids = new Dictionary<string, int>();
+    /// <summary>
+    /// A teacher of its own, whose token sets up and reads lectures of any user without touching that user's sessions.
+    /// </summary>
+    static string observer;
 
     static AppTest()
     {
@@ -32,6 +37,7 @@ public abstract class AppTest : IDisposable
         Server = app.Urls.First();
         Environment.SetEnvironmentVariable("LECTURE_SERVER", Server);
         Environment.SetEnvironmentVariable("UNITY_PLAYERPREFS", Prefs);
+        observer = (string)Session(Teacher("9", "SK1003"))["token"];
     }
 
     protected readonly List<string> log = new List<string>();
@@ -59,6 +65,7 @@ public abstract class AppTest : IDisposable
     public void Dispose()
     {
         Application.logMessageReceived -= Logged;
+        System.IO.File.AppendAllLines("/tmp/testlog.txt", log.Prepend("=== " + GetType().Name));
         Player.Reset();
     }
 
@@ -93,7 +100,7 @@ public abstract class AppTest : IDisposable
     /// The lecture items in a dashboard's column for that day, top first.
     /// </summary>
     protected static List<GameObject> Items(string day) =>
-        Player.Find(day).transform.Cast<Transform>().Select(item => item.gameObject).Where(item => item.activeInHierarchy).ToList();
+        Player.Find(day)?.transform.Cast<Transform>().Select(item => item.gameObject).Where(item => item.activeInHierarchy).ToList() ?? new List<GameObject>();
 
     protected static string Subject(GameObject item) => item.transform.GetChild(2).GetComponent<TMP_Text>().text;
 
@@ -115,18 +122,17 @@ public abstract class AppTest : IDisposable
         return JsonNode.Parse(text.Length == 0 ? "{}" : text);
     }
 
-    protected static string Teacher(string classes = "1,2", string school_code = "SK1001")
-    {
-        string email = NewEmail("teacher");
-        Call(HttpMethod.Post, "/api/register", new { name = "Lærer " + accounts, email, password = "secret1", role = "teacher", school_code, classes });
-        return email;
-    }
+    protected static string Teacher(string classes = "1,2", string school_code = "SK1001") =>
+        Register(new { name = "Lærer " + accounts, email = NewEmail("teacher"), password = "secret1", role = "teacher", school_code, classes });
 
-    protected static string Student()
+    protected static string Student() =>
+        Register(new { name = "Elev " + accounts, email = NewEmail("student"), password = "secret1", role = "student", enrollment_number = "E" + accounts, school_code = "SK1001" });
+
+    static string Register(object user)
     {
-        string email = NewEmail("student");
-        Call(HttpMethod.Post, "/api/register", new { name = "Elev " + accounts, email, password = "secret1", role = "student", enrollment_number = "E" + accounts, school_code = "SK1001" });
-        return email;
+        JsonNode registered = Call(HttpMethod.Post, "/api/register", user)["user"];
+        ids[(string)registered["email"]] = (int)registered["id"];
+        return (string)registered["email"];
     }
 
     /// <summary>
@@ -134,31 +140,33 @@ public abstract class AppTest : IDisposable
     /// </summary>
     protected static JsonNode Session(string email) => Call(HttpMethod.Post, "/api/login", new { email, password = "secret1", force = true });
 
-    /// <summary>
-    /// Starts a lecture straight at the backend; the session's token and user id come back.
-    /// </summary>
-    protected static (string token, int id) StartLecture(string email, int classId)
-    {
-        JsonNode session = Session(email);
-        string token = (string)session["token"];
-        int id = (int)session["user"]["id"];
-        Call(HttpMethod.Post, "/api/lectures/start", new { title = "Matematik", class_id = classId, user_id = id, description = "" }, token);
-        return (token, id);
-    }
+    protected static void StartLecture(string email, int classId, string title) =>
+        Call(HttpMethod.Post, "/api/lectures/start", new { title, class_id = classId, user_id = ids[email], description = "" }, observer);
 
-    protected static void StopLecture((string token, int id) teacher, int classId, string description) =>
-        Call(HttpMethod.Post, "/api/lectures/stop", new { title = "Matematik", class_id = classId, user_id = teacher.id, description }, teacher.token);
+    protected static void StopLecture(string email, int classId, string description) =>
+        Call(HttpMethod.Post, "/api/lectures/stop", new { title = "", class_id = classId, user_id = ids[email], description }, observer);
+
+    protected static void Broadcast(int classId, string message) =>
+        Call(HttpMethod.Post, "/api/broadcast/to-class", new { message, class_id = classId }, observer);
+
+    /// <summary>
+    /// The item in today's column whose subject is that title, once the dashboard shows it.
+    /// </summary>
+    protected static string ItemPath(string title)
+    {
+        Until(() => Items(Today).Any(item => Subject(item) == "Fag : " + title), 8);
+        // A refresh destroys the old items at the end of its frame.
+        Player.Frame();
+        return $"{Today}/LectureItem(Clone)#{Items(Today).FindIndex(item => Subject(item) == "Fag : " + title) + 1}";
+    }
 
     /// <summary>
     /// A plain login goes through (no 409) only once the user's sessions have ended.
     /// </summary>
     protected static bool LoggedOut(string email) => Call(HttpMethod.Post, "/api/login", new { email, password = "secret1" })["token"] != null;
 
-    protected static JsonNode Lectures(string email, string role = "teacher")
-    {
-        JsonNode session = Session(email);
-        return Call(HttpMethod.Get, $"/api/lectures/{role}?user_id={session["user"]["id"]}", null, (string)session["token"]);
-    }
+    protected static JsonNode Lectures(string email, string role = "teacher") =>
+        Call(HttpMethod.Get, $"/api/lectures/{role}?user_id={ids[email]}", null, observer);
 
     protected void LogIn(string email, string password = "secret1")
     {
