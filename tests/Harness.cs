@@ -65,7 +65,6 @@ public abstract class AppTest : IDisposable
     public void Dispose()
     {
         Application.logMessageReceived -= Logged;
-        System.IO.File.AppendAllLines("/tmp/testlog.txt", log.Prepend("=== " + GetType().Name));
         Player.Reset();
     }
 
