@@ -1,4 +1,4 @@
-// Plain stand-in of the Unity engine's player loop: scene graph bookkeeping, lifecycle messages, coroutines, Invoke timers, deferred Destroy, Instantiate cloning, scene loads and the main-thread SynchronizationContext.
+// Plain stand-in of the Unity engine's player loop: lifecycle, coroutines, Destroy, Instantiate, scene loads.
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -6,10 +6,10 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Reflection;
 using System.Runtime.CompilerServices;
-using System.Runtime.ExceptionServices;
 using System.Threading;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.Networking;
 using Debug = UnityEngine.Debug;
 using Object = UnityEngine.Object;
 
@@ -30,33 +30,12 @@ namespace UnityStandIn
         public bool done;
     }
 
-    /// <summary>Runs posted work on the main thread at the start of the next frame, as Unity's context does.</summary>
+    /// <summary>Runs posted work on the main thread at the next frame's start, as Unity's does.</summary>
     internal sealed class MainThreadContext : SynchronizationContext
     {
         readonly ConcurrentQueue<(SendOrPostCallback work, object state)> queue = new ConcurrentQueue<(SendOrPostCallback, object)>();
 
         public override void Post(SendOrPostCallback d, object state) => queue.Enqueue((d, state));
-
-        public override void Send(SendOrPostCallback d, object state)
-        {
-            if (Engine.OnMainThread)
-            {
-                d(state);
-                return;
-            }
-            using var done = new ManualResetEventSlim();
-            Exception error = null;
-            queue.Enqueue((s =>
-            {
-                try { d(s); }
-                catch (Exception e) { error = e; }
-                finally { done.Set(); }
-            }, state));
-            done.Wait();
-            if (error != null) ExceptionDispatchInfo.Throw(error);
-        }
-
-        public override SynchronizationContext CreateCopy() => this;
 
         public void RunPending()
         {
@@ -76,7 +55,7 @@ namespace UnityStandIn
         internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
         internal static readonly List<InvokeEntry> invokes = new List<InvokeEntry>();
-        internal static readonly List<(Object obj, double due)> destroyQueue = new List<(Object, double)>();
+        internal static readonly List<(GameObject go, double due)> destroyQueue = new List<(GameObject, double)>();
         internal static readonly List<SceneEntry> scenes = new List<SceneEntry>();
         internal static readonly HashSet<KeyCode> pendingKeys = new HashSet<KeyCode>();
         internal static readonly HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
@@ -85,9 +64,8 @@ namespace UnityStandIn
         internal static int suspend;       // > 0 while a scene builds or a clone is made: no lifecycle calls
         internal static bool loading;      // a scene's build action runs: listeners added now are persistent
         internal static int pendingLoad = -1;
-        internal static int activeScene = -1;
         internal static int frame;
-        internal static double time, deltaTime;
+        internal static double time;
         internal static readonly Stopwatch clock = new Stopwatch();
         internal static int mainThreadId;
         internal static MainThreadContext context = new MainThreadContext();
@@ -122,15 +100,8 @@ namespace UnityStandIn
         internal static void Reparent(Transform t, Transform parent)
         {
             if (t.go.destroyed || ReferenceEquals(parent, t.parentT)) return;
-            if (parent is object && parent.go.destroyed) return;
-            if (parent != null && parent.IsChildOf(t))
-            {
-                Debug.LogError("Can't make a transform a child of itself or of its own child.");
-                return;
-            }
-            bool keep = t.root.go.keepOnLoad;
             Attach(t, parent);
-            t.go.keepOnLoad = parent == null && keep;
+            t.go.keepOnLoad = false;
             SyncTree(t.go);
         }
 
@@ -156,23 +127,15 @@ namespace UnityStandIn
         internal static object InvokeMethod(MonoBehaviour mb, MethodInfo m) =>
             m.Invoke(mb, BindingFlags.DoNotWrapExceptions, null, null, null);
 
-        /// <summary>Sends a lifecycle message; an IEnumerator-returning Start runs as a coroutine.</summary>
         internal static void Call(MonoBehaviour mb, string message)
         {
             MethodInfo m = FindMethod(mb.GetType(), message);
             if (m == null) return;
-            try
-            {
-                object result = InvokeMethod(mb, m);
-                if (message == "Start" && result is IEnumerator routine) StartCoroutine(mb, routine, null);
-            }
-            catch (Exception e)
-            {
-                Debug.LogException(e);
-            }
+            try { InvokeMethod(mb, m); }
+            catch (Exception e) { Debug.LogException(e); }
         }
 
-        /// <summary>Brings one behaviour in line with its object's state: Awake, OnEnable, OnDisable as due.</summary>
+        /// <summary>Awake, OnEnable or OnDisable as the object's state makes due.</summary>
         internal static void Sync(MonoBehaviour mb)
         {
             if (suspend > 0 || mb.destroyed || mb.go == null) return;
@@ -184,7 +147,7 @@ namespace UnityStandIn
                     mb.enableCalled = false;
                     Call(mb, "OnDisable");
                 }
-                StopCoroutines(mb, null);
+                StopCoroutines(mb);
                 return;
             }
             if (!mb.awoken)
@@ -218,15 +181,14 @@ namespace UnityStandIn
 
         // ---- coroutines ----
 
-        internal static Coroutine StartCoroutine(MonoBehaviour mb, IEnumerator routine, string method)
+        internal static Coroutine StartCoroutine(MonoBehaviour mb, IEnumerator routine)
         {
-            if (routine == null) return null;
             if (mb.destroyed || mb.go == null || !mb.go.activeInHierarchy)
             {
                 Debug.LogError($"Coroutine couldn't be started because the the game object '{mb.name}' is inactive!");
                 return null;
             }
-            var co = new Coroutine { owner = mb, routine = routine, method = method };
+            var co = new Coroutine { owner = mb };
             co.stack.Push(routine);
             coroutines.Add(co);
             Step(co);
@@ -283,27 +245,27 @@ namespace UnityStandIn
             switch (co.wait)
             {
                 case Coroutine other: return other.done;
-                case AsyncOperation op: return frame > co.stepFrame && op.isDone;
+                case UnityWebRequestAsyncOperation op: return frame > co.stepFrame && op.isDone;
                 case WaitForSeconds _: return frame > co.stepFrame && time >= co.resumeAt;
                 default: return frame > co.stepFrame;
             }
         }
 
-        internal static void StopCoroutines(MonoBehaviour mb, Func<Coroutine, bool> which)
+        internal static void StopCoroutines(MonoBehaviour mb)
         {
             foreach (Coroutine co in coroutines)
-                if (ReferenceEquals(co.owner, mb) && (which == null || which(co))) co.done = true;
+                if (ReferenceEquals(co.owner, mb)) co.done = true;
         }
 
-        // ---- Invoke ----
+        // ---- InvokeRepeating ----
 
         internal static void AddInvoke(MonoBehaviour mb, string method, float delay, float rate) =>
             invokes.Add(new InvokeEntry { owner = mb, method = method, due = time + delay, rate = rate });
 
-        internal static void CancelInvokes(MonoBehaviour mb, string method)
+        internal static void CancelInvokes(MonoBehaviour mb)
         {
             foreach (InvokeEntry e in invokes)
-                if (ReferenceEquals(e.owner, mb) && (method == null || e.method == method)) e.done = true;
+                if (ReferenceEquals(e.owner, mb)) e.done = true;
         }
 
         static void RunInvokes()
@@ -313,8 +275,7 @@ namespace UnityStandIn
                 if (e.done) continue;
                 if (e.owner.destroyed) { e.done = true; continue; }
                 if (time < e.due) continue;
-                if (e.rate > 0) e.due = Math.Max(e.due + e.rate, time);
-                else e.done = true;
+                e.due = Math.Max(e.due + e.rate, time);
                 MethodInfo m = FindMethod(e.owner.GetType(), e.method);
                 if (m == null)
                 {
@@ -328,9 +289,9 @@ namespace UnityStandIn
 
         // ---- Destroy ----
 
-        internal static void QueueDestroy(Object obj, float delay)
+        internal static void QueueDestroy(GameObject go, float delay)
         {
-            if (obj) destroyQueue.Add((obj, time + delay));
+            if (go) destroyQueue.Add((go, time + delay));
         }
 
         static bool DestroyDue()
@@ -338,46 +299,12 @@ namespace UnityStandIn
             var due = destroyQueue.FindAll(d => d.due <= time);
             if (due.Count == 0) return false;
             destroyQueue.RemoveAll(d => d.due <= time);
-            foreach (var d in due) DestroyNow(d.obj);
+            foreach (var d in due) DestroyGameObject(d.go);
             return true;
         }
 
-        static void DestroyNow(Object obj)
-        {
-            if (obj.destroyed) return;
-            switch (obj)
-            {
-                case GameObject go:
-                    DestroyGameObject(go);
-                    break;
-                case Transform _:
-                    Debug.LogError("Destroying the transform component is not permitted. Destroy the GameObject instead.");
-                    break;
-                case Component c:
-                    if (c is MonoBehaviour mb) Retire(mb);
-                    c.destroyed = true;
-                    c.go.components.Remove(c);
-                    break;
-                default:
-                    obj.destroyed = true;
-                    break;
-            }
-        }
-
-        static void Retire(MonoBehaviour mb)
-        {
-            if (mb.destroyed) return;
-            if (mb.enableCalled)
-            {
-                mb.enableCalled = false;
-                Call(mb, "OnDisable");
-            }
-            if (mb.awoken) Call(mb, "OnDestroy");
-            StopCoroutines(mb, null);
-            CancelInvokes(mb, null);
-        }
-
-        internal static void DestroyGameObject(GameObject go)
+        /// <summary>OnDisable down the tree, then its coroutines and invokes stop.</summary>
+        static void DestroyGameObject(GameObject go)
         {
             if (go.destroyed) return;
             List<GameObject> all = Subtree(go);
@@ -389,24 +316,20 @@ namespace UnityStandIn
                         Call(mb, "OnDisable");
                     }
             foreach (GameObject o in all)
-                foreach (Component c in o.components.ToArray())
-                    if (c is MonoBehaviour mb) Retire(mb);
-            foreach (GameObject o in all)
-            {
-                o.destroyed = true;
-                foreach (Component c in o.components) c.destroyed = true;
-            }
+                foreach (Component c in o.components)
+                    if (c is MonoBehaviour mb)
+                    {
+                        StopCoroutines(mb);
+                        CancelInvokes(mb);
+                    }
+            MarkDestroyed(go);
             Siblings(go.transform).Remove(go.transform);
         }
 
         // ---- Instantiate ----
 
-        internal static T Instantiate<T>(T original, Transform parent) where T : Object
+        internal static GameObject Instantiate(GameObject source, Transform parent)
         {
-            if (!original) throw new ArgumentException("The Object you want to instantiate is null.");
-            GameObject source = original as GameObject ?? (original as Component)?.gameObject;
-            if (source is null) return (T)original.ShallowCopy();
-
             var map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
             GameObject clone;
             suspend++;
@@ -415,7 +338,7 @@ namespace UnityStandIn
                 clone = CloneTree(source, map);
                 clone.name = source.name + "(Clone)";
                 foreach (var pair in map)
-                    if (pair.Key is Component from && !(from is Transform)) Serial.CopyFields(from, (Component)pair.Value, map);
+                    if (pair.Key is Component from && !(from is Transform)) Serial.CopyFields(from, pair.Value, map);
                 if (parent != null) Attach(clone.transform, parent);
             }
             finally
@@ -423,7 +346,7 @@ namespace UnityStandIn
                 suspend--;
             }
             SyncTree(clone);
-            return (T)map[original];
+            return clone;
         }
 
         static GameObject CloneTree(GameObject source, Dictionary<Object, Object> map)
@@ -462,7 +385,6 @@ namespace UnityStandIn
         {
             foreach (Transform t in roots.ToArray())
                 if (!t.go.keepOnLoad) DestroyGameObject(t.go);
-            activeScene = index;
             suspend++;
             loading = true;
             try { scenes[index].build?.Invoke(); }
@@ -483,9 +405,7 @@ namespace UnityStandIn
             SynchronizationContext.SetSynchronizationContext(context);
             if (!clock.IsRunning) clock.Start();
             frame++;
-            double now = clock.Elapsed.TotalSeconds;
-            deltaTime = Math.Max(0, now - time);
-            time = now;
+            time = clock.Elapsed.TotalSeconds;
 
             context.RunPending();
 
@@ -504,9 +424,6 @@ namespace UnityStandIn
 
             foreach (Coroutine co in coroutines.ToArray())
                 if (!co.done && Ready(co)) Step(co);
-
-            foreach (MonoBehaviour mb in behaviours.ToArray())
-                if (mb.started && Running(mb)) Call(mb, "LateUpdate");
 
             RunInvokes();
 
@@ -536,8 +453,8 @@ namespace UnityStandIn
 
         internal static void Reset()
         {
-            foreach (Transform t in roots.ToArray()) MarkDestroyed(t);
-            foreach (Transform t in assets.ToArray()) MarkDestroyed(t);
+            foreach (Transform t in roots) MarkDestroyed(t.go);
+            foreach (Transform t in assets) MarkDestroyed(t.go);
             roots.Clear();
             assets.Clear();
             behaviours.Clear();
@@ -547,18 +464,17 @@ namespace UnityStandIn
             pendingKeys.Clear();
             keysDown.Clear();
             pendingLoad = -1;
-            activeScene = -1;
             suspend = 0;
             loading = false;
             frame = 0;
-            time = deltaTime = 0;
+            time = 0;
             clock.Reset();
             context = new MainThreadContext();
         }
 
-        static void MarkDestroyed(Transform t)
+        static void MarkDestroyed(GameObject go)
         {
-            foreach (GameObject o in Subtree(t.go))
+            foreach (GameObject o in Subtree(go))
             {
                 o.destroyed = true;
                 foreach (Component c in o.components) c.destroyed = true;
@@ -566,7 +482,7 @@ namespace UnityStandIn
         }
     }
 
-    /// <summary>Unity's serialization rules: which fields are kept, as Instantiate copies and JsonUtility writes them.</summary>
+    /// <summary>Unity's serialization rules, as Instantiate copies and JsonUtility writes fields.</summary>
 #pragma warning disable SYSLIB0050 // Unity's own rules read the [Serializable] and [NonSerialized] marks
     internal static class Serial
     {
@@ -575,7 +491,7 @@ namespace UnityStandIn
         static bool EngineBase(Type t) =>
             t == null || t == typeof(object) || t == typeof(MonoBehaviour) || t == typeof(Behaviour) || t == typeof(Component) || t == typeof(Object);
 
-        /// <summary>Serialized fields, base class first: public or [SerializeField], not static, readonly or [NonSerialized], of a serializable type.</summary>
+        /// <summary>Public or [SerializeField], not readonly or [NonSerialized], of a serializable type; base class first.</summary>
         internal static FieldInfo[] Fields(Type type) =>
             fieldCache.GetOrAdd(type, t =>
             {

@@ -1,4 +1,4 @@
-// Plain stand-in of the Unity engine's UnityWebRequest with its upload and download handlers, on real HTTP through one shared HttpClient.
+// Plain stand-in of the Unity engine's UnityWebRequest and its handlers, on real HTTP.
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -9,47 +9,36 @@ using System.Threading.Tasks;
 
 namespace UnityEngine.Networking
 {
-    public abstract class UploadHandler : IDisposable
+    public sealed class UploadHandlerRaw
     {
-        internal byte[] payload;
-        public byte[] data => payload;
-        public string contentType { get; set; }
-        public void Dispose() { }
+        internal readonly byte[] data;
+        public UploadHandlerRaw(byte[] data) { this.data = data; }
     }
 
-    public sealed class UploadHandlerRaw : UploadHandler
-    {
-        public UploadHandlerRaw(byte[] data) { payload = data; }
-    }
-
-    public abstract class DownloadHandler : IDisposable
+    public sealed class DownloadHandlerBuffer
     {
         internal byte[] bytes;
-        public byte[] data => bytes;
         public string text => bytes == null ? "" : Encoding.UTF8.GetString(bytes);
-        public bool isDone { get; internal set; }
-        public void Dispose() { }
     }
 
-    public sealed class DownloadHandlerBuffer : DownloadHandler { }
-
-    public sealed class UnityWebRequestAsyncOperation : AsyncOperation
+    /// <summary>What a coroutine yields to wait for the request.</summary>
+    public sealed class UnityWebRequestAsyncOperation
     {
-        internal UnityWebRequestAsyncOperation(UnityWebRequest request) { webRequest = request; }
-        public UnityWebRequest webRequest { get; }
-        public override bool isDone => webRequest.isDone;
+        readonly UnityWebRequest request;
+        internal UnityWebRequestAsyncOperation(UnityWebRequest request) { this.request = request; }
+        internal bool isDone => request.Done() != null;
     }
 
     public class UnityWebRequest : IDisposable
     {
-        public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
+        public enum Result { InProgress, Success, ConnectionError, ProtocolError }
 
         static readonly HttpClient client = new HttpClient(new SocketsHttpHandler { UseProxy = false, UseCookies = false })
         {
             Timeout = Timeout.InfiniteTimeSpan,
         };
 
-        sealed class Outcome
+        internal sealed class Outcome
         {
             public long code;
             public byte[] body;
@@ -57,15 +46,11 @@ namespace UnityEngine.Networking
             public string error;
         }
 
+        readonly string url, method;
         readonly List<KeyValuePair<string, string>> headers = new List<KeyValuePair<string, string>>();
         CancellationTokenSource cancel;
         Task<Outcome> task;
         Outcome outcome;
-        Result state = Result.InProgress;
-        string failure;
-        long code;
-
-        public UnityWebRequest(string url) : this(url, "GET") { }
 
         public UnityWebRequest(string url, string method)
         {
@@ -73,34 +58,24 @@ namespace UnityEngine.Networking
             this.method = method;
         }
 
-        public UnityWebRequest(string url, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler) : this(url, method)
-        {
-            this.downloadHandler = downloadHandler;
-            this.uploadHandler = uploadHandler;
-        }
-
-        public string url { get; set; }
-        public string method { get; set; }
-        public UploadHandler uploadHandler { get; set; }
-        public DownloadHandler downloadHandler { get; set; }
+        public UploadHandlerRaw uploadHandler { get; set; }
+        public DownloadHandlerBuffer downloadHandler { get; set; }
 
         /// <summary>Seconds; 0 waits forever.</summary>
         public int timeout { get; set; }
 
-        public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, "GET", new DownloadHandlerBuffer(), null);
+        public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, "GET") { downloadHandler = new DownloadHandlerBuffer() };
         public static UnityWebRequest Delete(string uri) => new UnityWebRequest(uri, "DELETE");
         public static string EscapeURL(string s) => WebUtility.UrlEncode(s);
 
         public void SetRequestHeader(string name, string value)
         {
-            if (string.IsNullOrEmpty(name)) throw new ArgumentException("Cannot set a request header with an empty name.");
             headers.RemoveAll(h => string.Equals(h.Key, name, StringComparison.OrdinalIgnoreCase));
             headers.Add(new KeyValuePair<string, string>(name, value));
         }
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
-            if (task != null) throw new InvalidOperationException("UnityWebRequest has already been sent; its field cannot be altered.");
             cancel = new CancellationTokenSource();
             if (timeout > 0) cancel.CancelAfter(TimeSpan.FromSeconds(timeout));
             HttpRequestMessage message = BuildMessage();
@@ -111,12 +86,9 @@ namespace UnityEngine.Networking
         HttpRequestMessage BuildMessage()
         {
             var message = new HttpRequestMessage(new HttpMethod(method), url);
-            string contentType = null;
-            foreach (var h in headers)
-                if (string.Equals(h.Key, "Content-Type", StringComparison.OrdinalIgnoreCase)) contentType = h.Value;
-            if (contentType == null && uploadHandler != null) contentType = uploadHandler.contentType ?? "application/octet-stream";
-            bool bodied = method == "POST" || method == "PUT" || method == "PATCH";
-            if (uploadHandler != null || bodied || contentType != null)
+            string contentType = headers.Find(h => string.Equals(h.Key, "Content-Type", StringComparison.OrdinalIgnoreCase)).Value;
+            if (contentType == null && uploadHandler != null) contentType = "application/octet-stream";
+            if (uploadHandler != null || method == "POST" || method == "PUT" || contentType != null)
             {
                 // A request without an upload handler still sends an empty body.
                 message.Content = new ByteArrayContent(uploadHandler?.data ?? Array.Empty<byte>());
@@ -161,29 +133,19 @@ namespace UnityEngine.Networking
             }
         }
 
-        // The outcome is taken in when the main thread looks, as Unity completes requests on the main thread.
-        void Poll()
+        // Taken in when the main thread looks, as Unity completes requests there.
+        internal Outcome Done()
         {
-            if (outcome != null || task == null || !task.IsCompleted) return;
+            if (outcome != null || task == null || !task.IsCompleted) return outcome;
             outcome = task.Result;
-            state = outcome.result;
-            failure = outcome.error;
-            code = outcome.code;
-            if (downloadHandler != null)
-            {
-                downloadHandler.bytes = outcome.body;
-                downloadHandler.isDone = true;
-            }
+            if (downloadHandler != null) downloadHandler.bytes = outcome.body;
+            return outcome;
         }
 
-        public bool isDone { get { Poll(); return outcome != null; } }
-        public Result result { get { Poll(); return state; } }
-        public string error { get { Poll(); return failure; } }
-        public long responseCode { get { Poll(); return code; } }
+        public Result result => Done()?.result ?? Result.InProgress;
+        public string error => Done()?.error;
+        public long responseCode => Done()?.code ?? 0;
 
-        public void Dispose()
-        {
-            if (task != null && !task.IsCompleted) cancel?.Cancel();
-        }
+        public void Dispose() => cancel?.Cancel();
     }
 }

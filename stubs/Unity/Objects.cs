@@ -1,4 +1,4 @@
-// Plain stand-in of the Unity engine's object model: Object, GameObject, Component, Transform, Behaviour, MonoBehaviour, coroutine yields and the serialization attributes.
+// Plain stand-in of the Unity engine's object model: Object, GameObject, Component, Transform, MonoBehaviour.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -10,9 +10,8 @@ namespace UnityEngine
     public class Object
     {
         internal bool destroyed;
-        string objectName = "";
 
-        public virtual string name { get => objectName; set => objectName = value; }
+        public virtual string name { get; set; } = "";
 
         // Unity's "fake null": a destroyed object compares equal to null.
         public static implicit operator bool(Object o) => !(o is null) && !o.destroyed;
@@ -31,9 +30,7 @@ namespace UnityEngine
         public override int GetHashCode() => RuntimeHelpers.GetHashCode(this);
         public override string ToString() => $"{name} ({GetType().FullName})";
 
-        internal Object ShallowCopy() => (Object)MemberwiseClone();
-
-        public static void Destroy(Object obj, float t = 0f) => Engine.QueueDestroy(obj, t);
+        public static void Destroy(GameObject obj, float t = 0f) => Engine.QueueDestroy(obj, t);
 
         public static void DontDestroyOnLoad(Object target)
         {
@@ -44,9 +41,7 @@ namespace UnityEngine
             t.go.keepOnLoad = true;
         }
 
-        public static T Instantiate<T>(T original) where T : Object => Engine.Instantiate(original, null);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => Engine.Instantiate(original, parent);
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => Engine.Instantiate(original, parent);
+        public static GameObject Instantiate(GameObject original, Transform parent = null) => Engine.Instantiate(original, parent);
     }
 
     public sealed class GameObject : Object
@@ -55,8 +50,6 @@ namespace UnityEngine
         internal bool active = true;
         internal bool assetRoot;   // a root made by Player.Prefab: never in a scene
         internal bool keepOnLoad;  // DontDestroyOnLoad on a root
-
-        public GameObject() : this("New Game Object") { }
 
         public GameObject(string name)
         {
@@ -67,7 +60,6 @@ namespace UnityEngine
         }
 
         public Transform transform { get; }
-        public GameObject gameObject => this;
         public bool activeSelf => active;
 
         // False for prefab assets, which are in no scene.
@@ -95,38 +87,20 @@ namespace UnityEngine
             return default;
         }
 
-        public Component GetComponent(Type type)
-        {
-            foreach (Component c in components)
-                if (type.IsInstanceOfType(c)) return c;
-            return null;
-        }
-
-        public T GetComponentInChildren<T>(bool includeInactive = false)
+        /// <summary>On active objects only.</summary>
+        public T GetComponentInChildren<T>()
         {
             foreach (GameObject go in Engine.Subtree(this))
-            {
-                if (!includeInactive && !go.activeInHierarchy) continue;
-                T found = go.GetComponent<T>();
-                if (found != null) return found;
-            }
+                if (go.activeInHierarchy && go.GetComponent<T>() is T found) return found;
             return default;
         }
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
-        public Component AddComponent(Type type)
+        Component AddComponent(Type type)
         {
-            if (destroyed) return null;
-            if (typeof(Transform).IsAssignableFrom(type)) return transform;
-            if (type.IsAbstract || !typeof(Component).IsAssignableFrom(type))
-            {
-                Debug.LogError($"AddComponent: '{type.Name}' can't be added.");
-                return null;
-            }
             foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (Type required in rc.types)
-                    if (required != null && GetComponent(required) == null) AddComponent(required);
+                if (!components.Exists(rc.type.IsInstanceOfType)) AddComponent(rc.type);
             var c = (Component)Engine.CreateInstance(type);
             c.go = this;
             components.Add(c);
@@ -148,8 +122,6 @@ namespace UnityEngine
         public override string name { get => go?.name; set { if (go != null) go.name = value; } }
 
         public T GetComponent<T>() => go.GetComponent<T>();
-        public Component GetComponent(Type type) => go.GetComponent(type);
-        public T GetComponentInChildren<T>(bool includeInactive = false) => go.GetComponentInChildren<T>(includeInactive);
     }
 
     public class Transform : Component, IEnumerable
@@ -157,66 +129,19 @@ namespace UnityEngine
         internal Transform parentT;
         internal readonly List<Transform> children = new List<Transform>();
 
-        public Transform parent { get => parentT; set => SetParent(value); }
-
-        public Transform root
-        {
-            get
-            {
-                Transform t = this;
-                while (t.parentT != null) t = t.parentT;
-                return t;
-            }
-        }
-
         public int childCount => children.Count;
-
-        public Transform GetChild(int index)
-        {
-            if (index < 0 || index >= children.Count) throw new UnityException("Transform child out of bounds");
-            return children[index];
-        }
-
-        public void SetParent(Transform parent) => Engine.Reparent(this, parent);
+        public Transform GetChild(int index) => children[index];
         public void SetParent(Transform parent, bool worldPositionStays) => Engine.Reparent(this, parent);
+        public Transform Find(string n) => children.Find(c => c.go.name == n);
 
-        public Transform Find(string n)
-        {
-            Transform t = this;
-            foreach (string part in n.Split('/'))
-            {
-                Transform next = null;
-                foreach (Transform c in t.children)
-                    if (c.go.name == part) { next = c; break; }
-                if (next == null) return null;
-                t = next;
-            }
-            return t;
-        }
-
-        public bool IsChildOf(Transform p)
-        {
-            for (Transform t = this; t != null; t = t.parentT)
-                if (ReferenceEquals(t, p)) return true;
-            return false;
-        }
-
-        public int GetSiblingIndex() => Engine.Siblings(this).IndexOf(this);
-
-        public void SetSiblingIndex(int index)
+        public void SetAsFirstSibling()
         {
             List<Transform> list = Engine.Siblings(this);
             list.Remove(this);
-            list.Insert(Math.Clamp(index, 0, list.Count), this);
+            list.Insert(0, this);
         }
 
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-
-        public IEnumerator GetEnumerator()
-        {
-            for (int i = 0; i < children.Count; i++) yield return children[i];
-        }
+        public IEnumerator GetEnumerator() => children.GetEnumerator();
     }
 
     public sealed class RectTransform : Transform { }
@@ -243,7 +168,7 @@ namespace UnityEngine
     {
         internal bool awoken, enableCalled, started;
 
-        public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine, null);
+        public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
 
         public Coroutine StartCoroutine(string methodName)
         {
@@ -253,33 +178,23 @@ namespace UnityEngine
                 Debug.LogError($"Coroutine '{methodName}' couldn't be started!");
                 return null;
             }
-            return Engine.StartCoroutine(this, (IEnumerator)Engine.InvokeMethod(this, method), methodName);
+            return Engine.StartCoroutine(this, (IEnumerator)Engine.InvokeMethod(this, method));
         }
 
-        public void StopCoroutine(Coroutine routine) => Engine.StopCoroutines(this, c => ReferenceEquals(c, routine));
-        public void StopCoroutine(IEnumerator routine) => Engine.StopCoroutines(this, c => ReferenceEquals(c.routine, routine));
-        public void StopCoroutine(string methodName) => Engine.StopCoroutines(this, c => c.method == methodName);
-        public void StopAllCoroutines() => Engine.StopCoroutines(this, null);
-
-        public void Invoke(string methodName, float time) => Engine.AddInvoke(this, methodName, time, -1);
+        public void StopAllCoroutines() => Engine.StopCoroutines(this);
         public void InvokeRepeating(string methodName, float time, float repeatRate) => Engine.AddInvoke(this, methodName, time, repeatRate);
-        public void CancelInvoke() => Engine.CancelInvokes(this, null);
-        public void CancelInvoke(string methodName) => Engine.CancelInvokes(this, methodName);
+        public void CancelInvoke() => Engine.CancelInvokes(this);
     }
 
-    public class YieldInstruction { }
-
-    public sealed class WaitForSeconds : YieldInstruction
+    public sealed class WaitForSeconds
     {
         internal readonly float seconds;
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
 
-    public sealed class Coroutine : YieldInstruction
+    public sealed class Coroutine
     {
         internal MonoBehaviour owner;
-        internal IEnumerator routine;
-        internal string method;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal object wait;
         internal int stepFrame;
@@ -287,32 +202,19 @@ namespace UnityEngine
         internal bool done;
     }
 
-    public class AsyncOperation : YieldInstruction
-    {
-        public virtual bool isDone => true;
-    }
-
-    public class UnityException : Exception
-    {
-        public UnityException(string message) : base(message) { }
-    }
-
     [AttributeUsage(AttributeTargets.Field)]
     public sealed class SerializeField : Attribute { }
 
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
-    public class HeaderAttribute : Attribute
+    public sealed class HeaderAttribute : Attribute
     {
-        public readonly string header;
-        public HeaderAttribute(string header) { this.header = header; }
+        public HeaderAttribute(string header) { }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
     public sealed class RequireComponent : Attribute
     {
-        internal readonly Type[] types;
-        public RequireComponent(Type requiredComponent) { types = new[] { requiredComponent }; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2) { types = new[] { requiredComponent, requiredComponent2 }; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) { types = new[] { requiredComponent, requiredComponent2, requiredComponent3 }; }
+        internal readonly Type type;
+        public RequireComponent(Type requiredComponent) { type = requiredComponent; }
     }
 }

@@ -1,4 +1,4 @@
-// Plain stand-in of the Unity player's host side (not a Unity API): the start program and tests register scenes, run frames and act as the user through it.
+// Plain stand-in of the Unity player's host side (not a Unity API), which the start and the tests drive.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -7,7 +7,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using Debug = UnityEngine.Debug;
 
 namespace UnityStandIn
 {
@@ -15,7 +14,7 @@ namespace UnityStandIn
     {
         static GameObject hovered;
 
-        /// <summary>The build index is the order of registration; registering a name again replaces its action in place.</summary>
+        /// <summary>The build index is the order of registration; a name registered again keeps its index.</summary>
         public static void RegisterScene(string name, Action build)
         {
             SceneEntry entry = Engine.scenes.Find(s => s.name == name);
@@ -29,16 +28,11 @@ namespace UnityStandIn
             Engine.mainThreadId = Environment.CurrentManagedThreadId;
             SynchronizationContext.SetSynchronizationContext(Engine.context);
             if (!Engine.clock.IsRunning) Engine.clock.Start();
-            if (sceneIndex < 0 || sceneIndex >= Engine.scenes.Count)
-            {
-                Debug.LogError($"Scene with build index: {sceneIndex} couldn't be loaded because it has not been added to the build settings.");
-                return;
-            }
-            Engine.LoadNow(sceneIndex);
+            Engine.RequestLoad(sceneIndex);
             Engine.EndOfFrame();
         }
 
-        /// <summary>One frame: posted work, input, Start, Update, coroutines, LateUpdate, Invoke timers, then destroys and a pending scene load.</summary>
+        /// <summary>One frame: posted work, input, Start, Update, coroutines, InvokeRepeating, destroys, a pending load.</summary>
         public static void Frame() => Engine.RunFrame();
 
         static void Pace(Stopwatch watch, double frameStart)
@@ -75,7 +69,7 @@ namespace UnityStandIn
             return true;
         }
 
-        /// <summary>OnApplicationQuit on every live behaviour of an active object; the caller decides whether frames follow.</summary>
+        /// <summary>OnApplicationQuit on every live behaviour of an active object.</summary>
         public static void Quit()
         {
             foreach (MonoBehaviour mb in Engine.behaviours.ToArray())
@@ -87,7 +81,6 @@ namespace UnityStandIn
         {
             Engine.Reset();
             EventSystem.Reset();
-            Microphone.Reset();
             PlayerPrefs.Unload();
             Application.targetFrameRate = -1;
             hovered = null;
@@ -95,7 +88,7 @@ namespace UnityStandIn
                 SynchronizationContext.SetSynchronizationContext(Engine.context);
         }
 
-        /// <summary>A GameObject that is an asset, like a prefab: in no scene, never findable, never sent lifecycle messages.</summary>
+        /// <summary>A prefab-like asset: in no scene, never findable, never sent lifecycle messages.</summary>
         public static GameObject Prefab(string name)
         {
             var go = new GameObject(name);
@@ -126,7 +119,7 @@ namespace UnityStandIn
             return path;
         }
 
-        /// <summary>The first active object named so, or whose path ends with a name holding '/'; "#N" picks the N-th match.</summary>
+        /// <summary>The first active object of that name, or path end if it holds '/'; "#N" picks the N-th.</summary>
         public static GameObject Find(string name)
         {
             int nth = 1;
@@ -149,7 +142,7 @@ namespace UnityStandIn
             return null;
         }
 
-        /// <summary>What a user sees on the object itself: a text, an input's text (masked for a password) or a dropdown's caption; else null.</summary>
+        /// <summary>The object's text, input text (masked for a password) or dropdown caption; else null.</summary>
         public static string VisibleText(GameObject go)
         {
             if (!go) return null;
@@ -157,26 +150,25 @@ namespace UnityStandIn
             if (go.GetComponent<TMP_InputField>() is TMP_InputField tmpField) return tmpField.shownText;
             if (go.GetComponent<Dropdown>() is Dropdown dropdown) return dropdown.caption;
             if (go.GetComponent<TMP_Dropdown>() is TMP_Dropdown tmpDropdown) return tmpDropdown.caption;
-            if (go.GetComponent<Text>() is Text text && text.enabled) return text.text;
-            if (go.GetComponent<TMP_Text>() is TMP_Text tmpText && tmpText.enabled) return tmpText.text;
+            if (go.GetComponent<TextGraphic>() is TextGraphic text && text.enabled) return text.text;
             return null;
         }
 
-        /// <summary>A left click as the mouse does it: exit and enter, pointer down (selecting a Selectable), click.</summary>
+        /// <summary>A left click as the mouse does it: exit and enter, pointer down (selecting), click.</summary>
         public static void Click(GameObject go)
         {
             if (!go) return;
             EventSystem es = EventSystem.current;
-            var data = new PointerEventData(es) { button = PointerEventData.InputButton.Left, pointerEnter = go };
+            var data = new PointerEventData();
             if (hovered != go)
             {
                 if (hovered) Handlers.Send<IPointerExitHandler>(hovered, h => h.OnPointerExit(data));
                 hovered = go;
                 Handlers.Send<IPointerEnterHandler>(go, h => h.OnPointerEnter(data));
             }
-            // A press on something that can't be selected clears the selection, as Unity's input module does.
+            // A press on something unselectable clears the selection, as Unity's input module does.
             if (es != null && Handlers.Target<ISelectHandler>(go) != es.currentSelectedGameObject) es.SetSelectedGameObject(null, data);
-            data.pointerPress = Handlers.Bubble<IPointerDownHandler>(go, h => h.OnPointerDown(data));
+            Handlers.Bubble<IPointerDownHandler>(go, h => h.OnPointerDown(data));
             Handlers.Bubble<IPointerClickHandler>(go, h => h.OnPointerClick(data));
         }
 
@@ -187,11 +179,11 @@ namespace UnityStandIn
             EventSystem.current?.SetSelectedGameObject(go);
             if (go.GetComponent<InputField>() is InputField field)
             {
-                if (field.IsActive() && field.IsInteractable()) field.text = text;
+                if (Usable(field)) field.text = text;
             }
             else if (go.GetComponent<TMP_InputField>() is TMP_InputField tmpField)
             {
-                if (tmpField.IsActive() && tmpField.IsInteractable()) tmpField.text = text;
+                if (Usable(tmpField)) tmpField.text = text;
             }
         }
 
@@ -201,13 +193,15 @@ namespace UnityStandIn
             if (!go) return;
             if (go.GetComponent<Dropdown>() is Dropdown dropdown)
             {
-                if (dropdown.IsActive() && dropdown.IsInteractable()) dropdown.value = index;
+                if (Usable(dropdown)) dropdown.value = index;
             }
             else if (go.GetComponent<TMP_Dropdown>() is TMP_Dropdown tmpDropdown)
             {
-                if (tmpDropdown.IsActive() && tmpDropdown.IsInteractable()) tmpDropdown.value = index;
+                if (Usable(tmpDropdown)) tmpDropdown.value = index;
             }
         }
+
+        static bool Usable(Selectable s) => s.isActiveAndEnabled && s.interactable;
 
         /// <summary>These keys are down (GetKeyDown and GetKey) during the next frame only.</summary>
         public static void PressKeys(params KeyCode[] keys) => Engine.pendingKeys.UnionWith(keys);

@@ -1,11 +1,10 @@
-// Plain stand-in of the Unity engine's UnityEvents, EventSystem (selection and pointer handler interfaces) and uGUI components (Graphic, Text, Image, Selectable, Button, Toggle, InputField, Dropdown, LayoutRebuilder).
+// Plain stand-in of the Unity engine's UnityEvents, EventSystem and uGUI components.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;
 using UnityStandIn;
-using Object = UnityEngine.Object;
 
 namespace UnityEngine.Events
 {
@@ -15,8 +14,7 @@ namespace UnityEngine.Events
     [Serializable]
     public abstract class UnityEventBase
     {
-        // A listener added while a scene is built stands for one wired in the Inspector: it is persistent,
-        // so RemoveAllListeners keeps it.
+        // A listener added while a scene is built stands for one wired in the Inspector: RemoveAllListeners keeps it.
         internal List<(Delegate call, bool persistent)> calls = new List<(Delegate, bool)>();
 
         protected void Add(Delegate call)
@@ -24,13 +22,11 @@ namespace UnityEngine.Events
             if (call != null) calls.Add((call, Engine.loading));
         }
 
-        protected void Remove(Delegate call) => calls.RemoveAll(c => !c.persistent && Equals(c.call, call));
-
         protected Delegate[] Snapshot() => calls.ConvertAll(c => c.call).ToArray();
 
         public void RemoveAllListeners() => calls.RemoveAll(c => !c.persistent);
 
-        /// <summary>A new event with the same listeners; a listener on an object inside the clone points at its counterpart.</summary>
+        /// <summary>A copy whose listeners on objects inside the clone point at their counterparts.</summary>
         internal UnityEventBase CloneFor(Dictionary<Object, Object> map)
         {
             var copy = (UnityEventBase)Engine.CreateInstance(GetType());
@@ -49,7 +45,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => Add(call);
-        public void RemoveListener(UnityAction call) => Remove(call);
 
         public void Invoke()
         {
@@ -61,7 +56,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => Add(call);
-        public void RemoveListener(UnityAction<T0> call) => Remove(call);
 
         public void Invoke(T0 arg0)
         {
@@ -72,58 +66,30 @@ namespace UnityEngine.Events
 
 namespace UnityEngine.EventSystems
 {
-    public interface IEventSystemHandler { }
-    public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
-    public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
-    public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
-    public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
-    public interface ISelectHandler : IEventSystemHandler { void OnSelect(BaseEventData eventData); }
-    public interface IDeselectHandler : IEventSystemHandler { void OnDeselect(BaseEventData eventData); }
+    public interface IPointerClickHandler { void OnPointerClick(PointerEventData eventData); }
+    public interface IPointerEnterHandler { void OnPointerEnter(PointerEventData eventData); }
+    public interface IPointerExitHandler { void OnPointerExit(PointerEventData eventData); }
+    public interface IPointerDownHandler { void OnPointerDown(PointerEventData eventData); }
+    public interface ISelectHandler { void OnSelect(BaseEventData eventData); }
+    public interface IDeselectHandler { void OnDeselect(BaseEventData eventData); }
 
-    public class BaseEventData
-    {
-        public BaseEventData(EventSystem eventSystem) { this.eventSystem = eventSystem; }
-        public EventSystem eventSystem { get; }
-        public GameObject selectedObject => eventSystem != null ? eventSystem.currentSelectedGameObject : null;
-    }
+    public class BaseEventData { }
 
-    public class PointerEventData : BaseEventData
-    {
-        public enum InputButton { Left, Right, Middle }
+    /// <summary>Always a left click.</summary>
+    public class PointerEventData : BaseEventData { }
 
-        public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
-        public InputButton button { get; set; }
-        public GameObject pointerEnter { get; set; }
-        public GameObject pointerPress { get; set; }
-    }
-
-    public abstract class UIBehaviour : MonoBehaviour
-    {
-        public virtual bool IsActive() => isActiveAndEnabled;
-    }
-
-    public class EventSystem : UIBehaviour
+    public class EventSystem : MonoBehaviour
     {
         static readonly List<EventSystem> systems = new List<EventSystem>();
         GameObject selected;
-        bool selecting;
+        internal bool selecting;
 
         /// <summary>The last enabled EventSystem.</summary>
-        public static EventSystem current
-        {
-            get => systems.Count > 0 ? systems[systems.Count - 1] : null;
-            set
-            {
-                if (value == null) return;
-                systems.Remove(value);
-                systems.Add(value);
-            }
-        }
+        public static EventSystem current => systems.Count > 0 ? systems[systems.Count - 1] : null;
 
         public GameObject currentSelectedGameObject => selected;
-        public bool alreadySelecting => selecting;
 
-        public void SetSelectedGameObject(GameObject selected) => SetSelectedGameObject(selected, new BaseEventData(this));
+        public void SetSelectedGameObject(GameObject selected) => SetSelectedGameObject(selected, new BaseEventData());
 
         public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
         {
@@ -146,7 +112,11 @@ namespace UnityEngine.EventSystems
             }
         }
 
-        void OnEnable() => current = this;
+        void OnEnable()
+        {
+            systems.Remove(this);
+            systems.Add(this);
+        }
 
         void OnDisable()
         {
@@ -165,90 +135,66 @@ namespace UnityStandIn
     {
         static bool Eligible(Component c) => !(c is Behaviour b) || b.isActiveAndEnabled;
 
-        internal static bool Has<T>(GameObject go)
+        internal static void Send<T>(GameObject go, Action<T> call)
         {
-            if (!go) return false;
-            foreach (Component c in go.components)
-                if (c is T && Eligible(c)) return true;
-            return false;
-        }
-
-        internal static bool Send<T>(GameObject go, Action<T> call)
-        {
-            if (!Has<T>(go)) return false;
+            if (!go) return;
             foreach (Component c in go.components.ToArray())
             {
                 if (!(c is T handler) || !Eligible(c)) continue;
                 try { call(handler); }
                 catch (Exception e) { Debug.LogException(e); }
             }
-            return true;
         }
 
         /// <summary>The object itself or its nearest parent that has a handler.</summary>
         internal static GameObject Target<T>(GameObject go)
         {
             for (Transform t = go ? go.transform : null; t != null; t = t.parentT)
-                if (Has<T>(t.go)) return t.go;
+                if (t.go.components.Exists(c => c is T && Eligible(c))) return t.go;
             return null;
         }
 
-        internal static GameObject Bubble<T>(GameObject go, Action<T> call)
-        {
-            GameObject target = Target<T>(go);
-            if (target != null) Send(target, call);
-            return target;
-        }
+        internal static void Bubble<T>(GameObject go, Action<T> call) => Send(Target<T>(go), call);
     }
 }
 
 namespace UnityEngine.UI
 {
-    public class Graphic : UIBehaviour
-    {
-        [SerializeField] Color m_Color = Color.white;
-        public virtual Color color { get => m_Color; set => m_Color = value; }
-    }
-
-    public class MaskableGraphic : Graphic { }
-
-    public class Text : MaskableGraphic
+    /// <summary>The text of Text and TMP_Text.</summary>
+    public abstract class TextGraphic : MonoBehaviour
     {
         [SerializeField] string m_Text = "";
-        [SerializeField] int m_FontSize = 14;
-
-        public virtual string text { get => m_Text; set => m_Text = value ?? ""; }
-        public int fontSize { get => m_FontSize; set => m_FontSize = value; }
+        public string text { get => m_Text; set => m_Text = value ?? ""; }
     }
 
-    public class Image : MaskableGraphic
+    public class Text : TextGraphic { }
+
+    public class Image : MonoBehaviour
     {
+        [SerializeField] Color m_Color = Color.white;
         [SerializeField] Sprite m_Sprite;
+
+        public Color color { get => m_Color; set => m_Color = value; }
         public Sprite sprite { get => m_Sprite; set => m_Sprite = value; }
     }
 
     [Serializable]
     public struct Navigation
     {
-        [Flags]
-        public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
+        public enum Mode { None, Automatic, Explicit }
 
         [SerializeField] Mode m_Mode;
-        [SerializeField] Selectable m_SelectOnUp, m_SelectOnDown, m_SelectOnLeft, m_SelectOnRight;
+        [SerializeField] Selectable m_SelectOnUp, m_SelectOnDown;
 
         public Mode mode { get => m_Mode; set => m_Mode = value; }
         public Selectable selectOnUp { get => m_SelectOnUp; set => m_SelectOnUp = value; }
         public Selectable selectOnDown { get => m_SelectOnDown; set => m_SelectOnDown = value; }
-        public Selectable selectOnLeft { get => m_SelectOnLeft; set => m_SelectOnLeft = value; }
-        public Selectable selectOnRight { get => m_SelectOnRight; set => m_SelectOnRight = value; }
-
-        public static Navigation defaultNavigation => new Navigation { mode = Mode.Automatic };
     }
 
-    public class Selectable : UIBehaviour, IPointerDownHandler, ISelectHandler, IDeselectHandler
+    public class Selectable : MonoBehaviour, IPointerDownHandler, ISelectHandler
     {
         [SerializeField] bool m_Interactable = true;
-        [SerializeField] Navigation m_Navigation = Navigation.defaultNavigation;
+        [SerializeField] Navigation m_Navigation = new Navigation { mode = Navigation.Mode.Automatic };
 
         public bool interactable
         {
@@ -264,24 +210,20 @@ namespace UnityEngine.UI
 
         public Navigation navigation { get => m_Navigation; set => m_Navigation = value; }
 
-        public virtual bool IsInteractable() => m_Interactable;
-
-        public virtual void Select()
+        public void Select()
         {
             EventSystem es = EventSystem.current;
-            if (es == null || es.alreadySelecting) return;
-            es.SetSelectedGameObject(gameObject);
+            if (es != null && !es.selecting) es.SetSelectedGameObject(gameObject);
         }
 
-        public virtual void OnPointerDown(PointerEventData eventData)
+        public void OnPointerDown(PointerEventData eventData)
         {
-            if (eventData.button != PointerEventData.InputButton.Left) return;
             EventSystem es = EventSystem.current;
-            if (IsInteractable() && navigation.mode != Navigation.Mode.None && es != null) es.SetSelectedGameObject(gameObject, eventData);
+            if (m_Interactable && m_Navigation.mode != Navigation.Mode.None && es != null) es.SetSelectedGameObject(gameObject, eventData);
         }
 
-        public virtual void OnSelect(BaseEventData eventData) { }
-        public virtual void OnDeselect(BaseEventData eventData) { }
+        // Being an ISelectHandler makes it selectable (see Player.Click).
+        public void OnSelect(BaseEventData eventData) { }
     }
 
     public class Button : Selectable, IPointerClickHandler
@@ -290,71 +232,47 @@ namespace UnityEngine.UI
 
         [SerializeField] ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
 
-        public ButtonClickedEvent onClick { get => m_OnClick; set => m_OnClick = value; }
+        public ButtonClickedEvent onClick => m_OnClick;
 
-        public virtual void OnPointerClick(PointerEventData eventData)
+        public void OnPointerClick(PointerEventData eventData)
         {
-            if (eventData.button != PointerEventData.InputButton.Left) return;
-            if (!IsActive() || !IsInteractable()) return;
-            m_OnClick.Invoke();
+            if (isActiveAndEnabled && interactable) m_OnClick.Invoke();
         }
     }
 
-    public class Toggle : Selectable, IPointerClickHandler
+    public class Toggle : Selectable
     {
-        [Serializable] public class ToggleEvent : UnityEvent<bool> { }
-
         [SerializeField] bool m_IsOn;
-        public ToggleEvent onValueChanged = new ToggleEvent();
-
-        public bool isOn
-        {
-            get => m_IsOn;
-            set
-            {
-                if (m_IsOn == value) return;
-                m_IsOn = value;
-                onValueChanged.Invoke(value);
-            }
-        }
-
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (eventData.button != PointerEventData.InputButton.Left) return;
-            if (IsActive() && IsInteractable()) isOn = !isOn;
-        }
+        public bool isOn { get => m_IsOn; set => m_IsOn = value; }
     }
 
-    public class InputField : Selectable, IPointerClickHandler
+    /// <summary>InputField and TMP_InputField differ in the label's type only. Nothing reads focus: none is kept.</summary>
+    public abstract class InputFieldBase<TLabel> : Selectable where TLabel : TextGraphic
     {
-        public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
+        public enum ContentType { Standard, Password }
 
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
-        [Serializable] public class SubmitEvent : UnityEvent<string> { }
 
         [SerializeField] string m_Text = "";
         [SerializeField] ContentType m_ContentType;
-        [SerializeField] Text m_TextComponent;
+        [SerializeField] TLabel m_TextComponent;
         [SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
-        [SerializeField] SubmitEvent m_OnEndEdit = new SubmitEvent();
-        bool focused;
 
-        public string text { get => m_Text; set => SetText(value); }
-
-        void SetText(string value)
+        public string text
         {
-            value ??= "";
-            if (m_Text == value) return;
-            m_Text = value;
-            ForceLabelUpdate();
-            m_OnValueChanged.Invoke(m_Text);
+            get => m_Text;
+            set
+            {
+                if (m_Text == (value ?? "")) return;
+                m_Text = value ?? "";
+                ForceLabelUpdate();
+                m_OnValueChanged.Invoke(m_Text);
+            }
         }
 
         public ContentType contentType { get => m_ContentType; set { m_ContentType = value; ForceLabelUpdate(); } }
-        public Text textComponent { get => m_TextComponent; set { m_TextComponent = value; ForceLabelUpdate(); } }
-        public OnChangeEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
-        public SubmitEvent onEndEdit { get => m_OnEndEdit; set => m_OnEndEdit = value; }
-        public bool isFocused => focused;
+        public TLabel textComponent { get => m_TextComponent; set { m_TextComponent = value; ForceLabelUpdate(); } }
+        public OnChangeEvent onValueChanged => m_OnValueChanged;
 
         /// <summary>What the field shows: the text, or one '*' a character for a password.</summary>
         internal string shownText => m_ContentType == ContentType.Password ? new string('*', m_Text.Length) : m_Text;
@@ -364,50 +282,32 @@ namespace UnityEngine.UI
             if (m_TextComponent != null) m_TextComponent.text = shownText;
         }
 
-        public void ActivateInputField()
-        {
-            if (IsActive() && IsInteractable()) focused = true;
-        }
-
-        public void DeactivateInputField()
-        {
-            if (!focused) return;
-            focused = false;
-            m_OnEndEdit.Invoke(m_Text);
-        }
-
-        public override void OnSelect(BaseEventData eventData) => ActivateInputField();
-        public override void OnDeselect(BaseEventData eventData) => DeactivateInputField();
-
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (eventData.button == PointerEventData.InputButton.Left) ActivateInputField();
-        }
+        public void ActivateInputField() { }
     }
 
-    public class Dropdown : Selectable
+    public class InputField : InputFieldBase<Text> { }
+
+    /// <summary>Dropdown and TMP_Dropdown, which differ in the caption's type.</summary>
+    public abstract class DropdownBase<TLabel> : Selectable where TLabel : TextGraphic
     {
         [Serializable]
         public class OptionData
         {
             [SerializeField] string m_Text;
-
-            public OptionData() { }
             public OptionData(string text) { m_Text = text; }
-
-            public string text { get => m_Text; set => m_Text = value; }
+            public string text => m_Text;
         }
 
         [Serializable] public class DropdownEvent : UnityEvent<int> { }
 
-        [SerializeField] Text m_CaptionText;
+        [SerializeField] TLabel m_CaptionText;
         [SerializeField] List<OptionData> m_Options = new List<OptionData>();
         [SerializeField] int m_Value;
         [SerializeField] DropdownEvent m_OnValueChanged = new DropdownEvent();
 
-        public Text captionText { get => m_CaptionText; set { m_CaptionText = value; RefreshShownValue(); } }
-        public List<OptionData> options { get => m_Options; set { m_Options = value; RefreshShownValue(); } }
-        public DropdownEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
+        public TLabel captionText { get => m_CaptionText; set { m_CaptionText = value; RefreshShownValue(); } }
+        public List<OptionData> options => m_Options;
+        public DropdownEvent onValueChanged => m_OnValueChanged;
 
         public int value { get => m_Value; set => Set(value, true); }
         public void SetValueWithoutNotify(int input) => Set(input, false);
@@ -443,7 +343,9 @@ namespace UnityEngine.UI
         }
     }
 
-    public class LayoutRebuilder
+    public class Dropdown : DropdownBase<Text> { }
+
+    public static class LayoutRebuilder
     {
         public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
     }
