@@ -299,7 +299,7 @@ public class StudentDashboard : MonoBehaviour
         }
 
         // Set class name if available
-        item.transform.GetChild(1).GetComponent<TMP_Text>().text = $"Klasse : {(lecture.@class != null ? lecture.@class.name : "(Ingen klasse")}";
+        item.transform.GetChild(1).GetComponent<TMP_Text>().text = $"Klasse : {(lecture.@class != null ? lecture.@class.name : "(Ingen klasse)")}";
 
         // Show the icon
         icon.enabled = true;

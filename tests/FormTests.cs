@@ -86,8 +86,11 @@ public class FormTests : AppTest
     }
 
     [Fact]
-    public void FormsAreEmptyWhenReopened()
+    public void FormsAreEmptyWhenReopenedAndTheFrameRateIsSetAtStart()
     {
+        Assert.Equal(60, UnityEngine.Application.targetFrameRate);
+        Assert.Equal(0, UnityEngine.QualitySettings.vSyncCount);
+
         Do("click forgetPasswordButton", "type foregtEmailField bo@skole.dk", "click ForgotLoginLink", "click forgetPasswordButton");
         Assert.Equal("", APIHandler.instance.foregtEmailField.text);
 

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityStandIn;
@@ -21,7 +22,8 @@ public class RuleTests : AppTest
             completed_lectures = new[]
             {
                 Lecture(userId, "Mandag", "2026-12-07T09:00:00Z", "completed"), Lecture(userId, "Sidste uge", "2026-12-02T09:00:00Z", "completed"),
-                Lecture(userId, "Lørdag", "2026-12-12T09:00:00Z", "completed"), Lecture(userId, "Tidligere", "2026-12-08T08:00:00Z", "")
+                Lecture(userId, "Lørdag", "2026-12-12T09:00:00Z", "completed"), Lecture(userId, "Tidligere", "2026-12-08T08:00:00Z", ""),
+                new LectureData { user_id = otherId, title = "Uden klasse", start_date = "2026-12-10T09:00:00Z", status = "completed" }
             }
         };
     }
@@ -63,7 +65,8 @@ public class RuleTests : AppTest
 
         Assert.Equal(new[] { "Fag : Mandag" }, Column("Monday"));
         Assert.Equal(new[] { "Fag : Andens", "Fag : Onsdag" }, Column("Wednesday"));
-        Assert.Empty(Column("Thursday").Concat(Column("Friday")));
+        Assert.Equal("Klasse : (Ingen klasse)", Items("Thursday").Single().transform.GetChild(1).GetComponent<TMP_Text>().text);
+        Assert.Empty(Column("Friday"));
         Assert.Equal(Color.green, Background("Monday", "Mandag"));
         Assert.Equal(Color.yellow, Background("Wednesday", "Onsdag"));
         Assert.Equal(Color.green, Background("Tuesday", "Tidligere"));
