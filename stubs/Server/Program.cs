@@ -529,10 +529,7 @@ public static class LectureBackend
         JsonObject msg;
         try { msg = JsonNode.Parse(text) as JsonObject; } catch (Exception) { return; }
         if (msg == null) return;
-        var data = msg["data"] as JsonObject;
-        if (data == null && Str(msg, "data") is { } ds)   // Some Pusher clients send data as a JSON string.
-            try { data = JsonNode.Parse(ds) as JsonObject; } catch (Exception) { }
-        data ??= new JsonObject();
+        var data = msg["data"] as JsonObject ?? new JsonObject();
         switch (Str(msg, "event"))
         {
             case "pusher:ping":
@@ -541,9 +538,8 @@ public static class LectureBackend
             case "pusher:subscribe":
                 var channel = Str(data, "channel");
                 var auth = Str(data, "auth") ?? "";
-                bool needsAuth = channel != null && (channel.StartsWith("private-") || channel.StartsWith("presence-"));
                 var expected = channel == null ? null : sock.Key + ":" + st.Sign(sock.Id, channel);
-                if (channel == null || (needsAuth && !CryptographicOperations.FixedTimeEquals(Encoding.UTF8.GetBytes(auth), Encoding.UTF8.GetBytes(expected))))
+                if (channel == null || !CryptographicOperations.FixedTimeEquals(Encoding.UTF8.GetBytes(auth), Encoding.UTF8.GetBytes(expected)))
                 {
                     await Send(sock, JsonSerializer.Serialize(new { @event = "pusher:error", data = new { message = channel == null ? "Missing channel" : "Invalid signature", code = 4009 } }, Json));
                     break;
@@ -564,8 +560,7 @@ public static class LectureBackend
             if (!ctx.WebSockets.IsWebSocketRequest) return Results.BadRequest();
             using var ws = await ctx.WebSockets.AcceptWebSocketAsync();
             var sendLock = new SemaphoreSlim(1, 1);
-            string encoding = ctx.Request.Query["encoding"].FirstOrDefault() ?? "linear16";
-            int rate = ParseInt(ctx.Request.Query["sample_rate"]) ?? 16000, channels = ParseInt(ctx.Request.Query["channels"]) ?? 1;
+            int rate = 16000;   // linear16: two bytes a sample
             double elapsed = 0;   // seconds of audio before the current frame
             using var loop = LoopToken(ctx, ws, sendLock);
             while (await Receive(ws, loop.Token) is { } m)
@@ -576,12 +571,10 @@ public static class LectureBackend
                     try { o = JsonNode.Parse(m.Data) as JsonObject; } catch (Exception) { }
                     if (o == null) continue;
                     if (Str(o, "type") == "CloseStream") break;
-                    if (Str(o, "encoding") is { Length: > 0 } e) encoding = e;
                     if (Int(o, "sample_rate") is int r and > 0) rate = r;
-                    if (Int(o, "channels") is int c and > 0) channels = c;
                     continue;
                 }
-                double seconds = m.Data.Length / ((double)BytesPerSample(encoding) * rate * channels);
+                double seconds = m.Data.Length / (2.0 * rate);
                 var result = new
                 {
                     type = "Results",
@@ -600,11 +593,4 @@ public static class LectureBackend
             return Results.Empty;
         });
     }
-
-    static int BytesPerSample(string encoding) => encoding.ToLowerInvariant() switch
-    {
-        "mulaw" or "alaw" => 1,
-        "linear32" => 4,
-        _ => 2,   // linear16, and the assumption for anything else
-    };
 }
