@@ -145,6 +145,9 @@ public abstract class AppTest : IDisposable
     protected static void StopLecture(string email, int classId, string description) =>
         Call(HttpMethod.Post, "/api/lectures/stop", new { title = "", class_id = classId, user_id = ids[email], description }, observer);
 
+    protected static void SetActiveClass(string socketId, int classId) =>
+        Call(HttpMethod.Post, "/api/active-class", new { class_id = classId, socket_id = socketId }, observer);
+
     protected static void Broadcast(int classId, string message) =>
         Call(HttpMethod.Post, "/api/broadcast/to-class", new { message, class_id = classId }, observer);
 

@@ -47,7 +47,7 @@ public class StudentTests : AppTest
     }
 
     [WeekdayFact]
-    public void OngoingLectureShowsEachPhraseLiveAndAPastOneDoesNot()
+    public void OngoingLectureShowsEachPhraseOfItsClassLiveAndAPastOneDoesNot()
     {
         string teacher = Teacher("3");
         StartLecture(teacher, 3, "Arkiv");
@@ -63,8 +63,14 @@ public class StudentTests : AppTest
             Broadcast(3, "Hej fra læreren.");
             Assert.True(Until(() => Transcript().Contains("Hej fra læreren.")));
 
+            // The socket is moved to another class behind the app's back: its messages are not for this lecture.
+            string socket = log.First(line => line.StartsWith("✅ Got socket_id: ")).Substring("✅ Got socket_id: ".Length);
+            SetActiveClass(socket, 2);
+            Broadcast(2, "Anden klasse.");
+            Assert.True(Logs("Ignored message for Class 2"));
+
             Do("click CloseTranscript", "click " + ItemPath("Arkiv"));
-            Broadcast(3, "Ikke vist.");
+            Broadcast(2, "Ikke vist.");
             Assert.True(Logs("Ikke vist."));
             Player.RunFor(0.2);
             Assert.Equal(new[] { "Gammel tekst." }, Transcript());
