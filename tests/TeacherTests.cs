@@ -10,8 +10,11 @@ using Xunit;
 
 public class TeacherTests : AppTest
 {
-    static JsonNode Lecture(string email, string title) =>
-        Lectures(email)["completed_lectures"].AsArray().Concat(Lectures(email)["ongoing_lectures"].AsArray()).First(l => (string)l["title"] == title);
+    static JsonNode Lecture(string email, string title)
+    {
+        JsonNode lectures = Lectures(email);
+        return lectures["completed_lectures"].AsArray().Concat(lectures["ongoing_lectures"].AsArray()).First(l => (string)l["title"] == title);
+    }
 
     [Fact]
     public void VersionCheckShowsTheUpdateScreenOnlyForAnotherVersion()
