@@ -12,7 +12,7 @@ public class Service : MonoBehaviour
     /// All endpoint constants are relative and are appended to this base, which ends in a slash.
     /// </summary>
     public static readonly string baseUri = host + "/api/";
-    public static readonly string socketUri = server == null ? "ws://api.solvenex.com:6001/" : "ws" + server.Substring(4) + "/";
+    public static readonly string socketUri = server == null ? "ws" + host.Substring(5) + ":6001/" : "ws" + server.Substring(4) + "/";
     public static readonly string deepgramUri = server == null ? "wss://api.deepgram.com/" : "ws" + server.Substring(4) + "/";
     public const string login = "login";
     public const string register = "register";
