@@ -109,12 +109,8 @@ public static class LectureBackend
         catch (Exception) { return new JsonObject(); }
     }
 
-    static string Str(JsonObject o, string key)
-    {
-        var n = o[key];
-        if (n is not JsonValue v) return null;
-        return v.TryGetValue(out string s) ? s : v.ToJsonString();
-    }
+    static string Str(JsonObject o, string key) => Str(o[key]);
+    static string Str(JsonNode n) => n is JsonValue v ? (v.TryGetValue(out string s) ? s : v.ToJsonString()) : null;
 
     static int? Int(JsonObject o, string key) => ParseInt(Str(o, key));
     static int? ParseInt(string s) => int.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out var i) ? i : null;
@@ -283,7 +279,7 @@ public static class LectureBackend
                 var ids = new List<int>();
                 foreach (var n in arr)
                 {
-                    var cid = n is JsonValue v ? ParseInt(v.TryGetValue(out string s) ? s : v.ToJsonString()) : null;
+                    var cid = ParseInt(Str(n));
                     if (cid == null || !st.Classes.TryGetValue(cid.Value, out var c) || c.SchoolId != u.SchoolId)
                         return Msg(422, "The selected class ids are invalid.");
                     if (!ids.Contains(cid.Value)) ids.Add(cid.Value);
