@@ -89,12 +89,21 @@ public partial class DeepgramTranscription : MonoBehaviour
     {
         string microphone = Microphone.devices[0]; // Assuming device 0 is the default microphone
         AudioClip clip = Microphone.Start(microphone, true, 1, SAMPLE_RATE);  // 1 second of audio buffer
+        int readPosition = 0;  // Where the next chunk starts in the looping clip
 
         while (isRecording)
         {
+            // Wait until the microphone has recorded a whole chunk past the last one sent
+            if ((Microphone.GetPosition(microphone) - readPosition + clip.samples) % clip.samples < CHUNK_SIZE)
+            {
+                yield return null;
+                continue;
+            }
+
             // Read chunks of audio data from the microphone
             float[] audioData = new float[CHUNK_SIZE];
-            clip.GetData(audioData, clip.samples - CHUNK_SIZE);  // Offset to get the most recent chunk
+            clip.GetData(audioData, readPosition);  // The chunk after the last one sent; the read wraps around the clip
+            readPosition = (readPosition + CHUNK_SIZE) % clip.samples;
 
             // Convert audio data from float[] to byte[] for sending
             byte[] audioBytes = ConvertAudioToByteArray(audioData);
@@ -107,13 +116,19 @@ public partial class DeepgramTranscription : MonoBehaviour
 
             yield return new WaitForSeconds(0.1f);  // Wait for the next chunk of data
         }
+        Microphone.End(microphone);
     }
 
-    // Convert the float[] audio data to byte[] format (PCM)
+    // Convert the float[] audio data to byte[] format (16-bit little-endian PCM, as linear16 declares)
     private byte[] ConvertAudioToByteArray(float[] audioData)
     {
-        byte[] audioBytes = new byte[audioData.Length * 4];  // 4 bytes per float (32-bit PCM)
-        System.Buffer.BlockCopy(audioData, 0, audioBytes, 0, audioBytes.Length);
+        byte[] audioBytes = new byte[audioData.Length * 2];  // 2 bytes per sample (16-bit PCM)
+        for (int i = 0; i < audioData.Length; i++)
+        {
+            short sample = (short)(Math.Clamp(audioData[i], -1f, 1f) * short.MaxValue);
+            audioBytes[2 * i] = (byte)sample;
+            audioBytes[2 * i + 1] = (byte)(sample >> 8);
+        }
         return audioBytes;
     }
 

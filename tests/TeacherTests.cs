@@ -130,13 +130,17 @@ public class TeacherTests : AppTest
         LogIn(Teacher());
         Assert.True(Logs("WebSocket connection opened."));
 
+        var recorded = System.Diagnostics.Stopwatch.StartNew();
         Do("click DeepgramRecordButton");
-        Assert.True(Logs("\"duration\":0.512"));
+        Assert.True(Logs("\"duration\":0.256"));   // 4096 samples of 16-bit PCM
+        Player.RunFor(1);
         Do("click DeepgramStopButton");
+        double seconds = recorded.Elapsed.TotalSeconds;
         Player.RunFor(0.3);
         int results = log.Count(line => line.StartsWith("Transcription result:"));
         Player.RunFor(0.5);
 
         Assert.Equal(results, log.Count(line => line.StartsWith("Transcription result:")));
+        Assert.InRange(results * 0.256, 0.5, seconds);   // no more audio than the microphone recorded
     }
 }

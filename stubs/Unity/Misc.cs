@@ -1,5 +1,7 @@
 // Plain stand-in of the Unity engine's small services: Debug, Application, Input, Microphone, Color, SceneManager and more.
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using UnityStandIn;
 
@@ -120,7 +122,22 @@ namespace UnityEngine
             }
         }
 
-        public static AudioClip Start(string deviceName, bool loop, int lengthSec, int frequency) => new AudioClip { samples = lengthSec * frequency };
+        static readonly Dictionary<string, (Stopwatch watch, AudioClip clip, int frequency)> recording =
+            new Dictionary<string, (Stopwatch, AudioClip, int)>();
+
+        /// <summary>Records into a looping clip from now on, until End.</summary>
+        public static AudioClip Start(string deviceName, bool loop, int lengthSec, int frequency)
+        {
+            var clip = new AudioClip { samples = lengthSec * frequency };
+            recording[deviceName ?? ""] = (Stopwatch.StartNew(), clip, frequency);
+            return clip;
+        }
+
+        /// <summary>Where the device writes in its clip: the samples recorded since Start, wrapped; 0 when not recording.</summary>
+        public static int GetPosition(string deviceName) =>
+            recording.TryGetValue(deviceName ?? "", out var r) ? (int)(r.watch.Elapsed.TotalSeconds * r.frequency % r.clip.samples) : 0;
+
+        public static void End(string deviceName) => recording.Remove(deviceName ?? "");
     }
 
     public sealed class AudioClip : Object
