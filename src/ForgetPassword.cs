@@ -94,13 +94,14 @@ public class ForgetPassword : MonoBehaviour
 
             if (current is Button btn)
             {
+                // The event system's own submit presses the button
                 if (btn == loginButton && btn.interactable)
                 {
-                    btn.onClick.Invoke();
+                    return;
                 }
                 else
                 {
-                    HandleTab();
+                    Focus(order[(currentIndex + 1) % order.Length]);
                 }
             }
             else

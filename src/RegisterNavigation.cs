@@ -101,16 +101,16 @@ public class RegisterNavigation : MonoBehaviour
             // Handle button press
             if (currentSelectable is Button button)
             {
-                // Only the login button is clicked from the keyboard; Enter on any other button
-                // just moves focus forward.
+                // The event system's own submit presses the button; after any button but the
+                // login button, focus moves forward.
                 if (button == loginButton && button.interactable)
                 {
-                    button.onClick.Invoke();
+                    return;
                 }
                 else
                 {
                     // For other buttons, just move focus forward
-                    HandleTab();
+                    Focus(order[(currentIndex + 1) % order.Length]);
                 }
             }
             else if (currentSelectable is Toggle toggle)
@@ -120,7 +120,7 @@ public class RegisterNavigation : MonoBehaviour
                 toggle.isOn = !toggle.isOn;
 
                 // Move forward
-                HandleTab();
+                Focus(order[(currentIndex + 1) % order.Length]);
 
             }
             else

@@ -106,10 +106,10 @@ public partial class TabNavigation : MonoBehaviour
             if (currentIndex < 0)
                 return;
 
-            // Handle button press
-            if (currentSelectable is Button button && button.interactable)
+            // A button is pressed by the event system's own submit, so it is not clicked again here
+            if (currentSelectable is Button)
             {
-                button.onClick.Invoke();
+                return;
             }
             // Handle input fields - move to next field or login if appropriate
             else if (currentSelectable is InputField)

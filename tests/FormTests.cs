@@ -68,6 +68,9 @@ public class FormTests : AppTest
         Assert.Equal("loginEmailField", Selected.name);
         Do("type loginEmailField someone@skole.dk", "type passwordField secret1", "key Return");
         Assert.True(Logs("url is" + Service.baseUri + "login"));
+        Do("key Tab", "key Tab", "key Tab", "key Return");
+        Player.RunFor(0.5);
+        Assert.Equal(2, log.Count(line => line == "url is" + Service.baseUri + "login"));   // Enter on the login button logs in once
 
         Do("click registerLink", "click TeacherRoleButton", "click teacherUserNameField", "key Return");
         Assert.Equal("teacherEmailField", Selected.name);

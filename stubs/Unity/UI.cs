@@ -72,6 +72,7 @@ namespace UnityEngine.EventSystems
     public interface IPointerDownHandler { void OnPointerDown(PointerEventData eventData); }
     public interface ISelectHandler { void OnSelect(BaseEventData eventData); }
     public interface IDeselectHandler { void OnDeselect(BaseEventData eventData); }
+    public interface ISubmitHandler { void OnSubmit(BaseEventData eventData); }
 
     public class BaseEventData { }
 
@@ -110,6 +111,13 @@ namespace UnityEngine.EventSystems
             {
                 selecting = false;
             }
+        }
+
+        /// <summary>The standalone input module's submit: Return or keypad Enter goes to the selected object.</summary>
+        void Update()
+        {
+            if (Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter))
+                Handlers.Send<ISubmitHandler>(selected, h => h.OnSubmit(new BaseEventData()));
         }
 
         void OnEnable()
@@ -226,7 +234,7 @@ namespace UnityEngine.UI
         public void OnSelect(BaseEventData eventData) { }
     }
 
-    public class Button : Selectable, IPointerClickHandler
+    public class Button : Selectable, IPointerClickHandler, ISubmitHandler
     {
         [Serializable] public class ButtonClickedEvent : UnityEvent { }
 
@@ -238,6 +246,8 @@ namespace UnityEngine.UI
         {
             if (isActiveAndEnabled && interactable) m_OnClick.Invoke();
         }
+
+        public void OnSubmit(BaseEventData eventData) => OnPointerClick(null);
     }
 
     public class Toggle : Selectable
