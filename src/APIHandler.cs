@@ -125,7 +125,7 @@ public partial class APIHandler : MonoBehaviour
     {
         string url = Url + Service.schools;
         Debug.Log("get class url = " + url);
-        UnityWebRequest request = UnityWebRequest.Get(url);
+        using UnityWebRequest request = UnityWebRequest.Get(url);
         yield return request.SendWebRequest();
 
         if (request.result == UnityWebRequest.Result.Success)
@@ -209,7 +209,7 @@ public partial class APIHandler : MonoBehaviour
         string url = $"{Url}lectures/teacher/classes?user_id={loginResponse.user.id}";
         Debug.Log("Requesting classes from: " + url);
 
-        UnityWebRequest request = UnityWebRequest.Get(url);
+        using UnityWebRequest request = UnityWebRequest.Get(url);
         request.SetRequestHeader("Content-Type", "application/json");
         request.SetRequestHeader("Authorization", "Bearer " + loginResponse.token);
 

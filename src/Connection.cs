@@ -255,7 +255,7 @@ public partial class Connection : MonoBehaviour
 
 
 
-        UnityWebRequest request = new UnityWebRequest(url, "POST")
+        using UnityWebRequest request = new UnityWebRequest(url, "POST")
         {
             uploadHandler = new UploadHandlerRaw(System.Text.Encoding.UTF8.GetBytes(bodyRaw)),
             downloadHandler = new DownloadHandlerBuffer()

@@ -8,6 +8,6 @@ public class FrameRateManager : MonoBehaviour
     {
         // Unity ignores targetFrameRate while vSync is on, so disable it first.
         QualitySettings.vSyncCount = 0;
-        Application.targetFrameRate = 60;
+        Application.targetFrameRate = (int)TargetFrameRate;
     }
 }

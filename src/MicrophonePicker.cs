@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
+using System.Linq;
 
 public partial class MicrophonePicker : MonoBehaviour
 {
@@ -69,7 +70,7 @@ public partial class MicrophonePicker : MonoBehaviour
 
     void CheckForMicrophoneChange()
     {
-        if (Microphone.devices.Length != availableMicrophones.Count)
+        if (!Microphone.devices.SequenceEqual(availableMicrophones))
         {
             RefreshMicrophones();
         }

@@ -25,7 +25,7 @@ public class UpdateVersion : MonoBehaviour
     System.Collections.IEnumerator GetVersion()
     {
         string apiURL = Service.baseUri + Service.appversion;
-        UnityWebRequest request = UnityWebRequest.Get(apiURL);
+        using UnityWebRequest request = UnityWebRequest.Get(apiURL);
 
         yield return request.SendWebRequest();
 
