@@ -815,6 +815,11 @@ public partial class APIHandler : MonoBehaviour
 
         // Convert the HashSet<string> to int[] (assuming your classIDs are convertible to int)
         int[] classIDsArray = GetSelectedClassesTeacherArray();
+        if (classIDsArray.Length == 0)
+        {
+            LogMessage("please select atleast one class");
+            yield break;
+        }
 
         string pastToken = loginResponse.token;
         UpdateClass updateClass = new UpdateClass(loginResponse.user.id, classIDsArray);

@@ -72,6 +72,7 @@ public partial class GetLectures : MonoBehaviour
 
     public void GetUserData()
     {
+        previousHash = "";  // A new login handles its first response, even one unchanged since the last session
         StartCoroutine(PollForUpdates());
     }
 

@@ -105,7 +105,7 @@ public class AccountTests : AppTest
     [Fact]
     public void TeacherLogsOutToTheLoginScreen()
     {
-        string email = Teacher();
+        string email = Teacher("8", "SK1003");
         LogIn(email);
         Assert.True(Until(() => Active("dashboardScreen")));
 
@@ -114,6 +114,16 @@ public class AccountTests : AppTest
         Assert.True(Until(() => Active("loginScreen")));
         Assert.False(Active("dashboardScreen"));
         Assert.True(LoggedOut(email));
+
+        // Back in, the login's clean-up of open lectures is done once, not left for a lecture started later
+        LogIn(email);
+        Assert.True(Until(() => Active("forceFullyScreen")));
+        Do("click ForceLoginButton");
+        Assert.True(Until(() => Active("dashboardScreen")));
+        Player.RunFor(1);
+        StartLecture(email, 8, "Igen");
+        Player.RunFor(6);
+        Assert.Single(Lectures(email)["ongoing_lectures"].AsArray());
     }
 
     [Fact]

@@ -63,7 +63,9 @@ public class TeacherTests : AppTest
         LogIn(email);
         Assert.True(Until(() => Items("ClassList").Count == 4));
 
-        Do("click ClassesButton", "click ClassList/ClassButton(Clone)#2", "click ClassList/ClassButton(Clone)#4", "click SaveClassesButton");
+        Do("click ClassesButton", "click SaveClassesButton");
+        Assert.Equal("please select atleast one class", Message());
+        Do("click ClassList/ClassButton(Clone)#2", "click ClassList/ClassButton(Clone)#4", "click SaveClassesButton");
 
         Assert.True(Until(() => APIHandler.instance.className.options.Count == 2));
         Assert.Equal(new[] { "7B", "8B" }, APIHandler.instance.className.options.Select(option => option.text));
