@@ -206,7 +206,7 @@ public partial class APIHandler : MonoBehaviour
     }
     IEnumerator GetClass(System.Action onComplete)
     {
-        string url = $"{Url}lectures/teacher/classes?user_id={loginResponse.user.id}";
+        string url = $"{Url}{Service.updateClassess}?user_id={loginResponse.user.id}";
         Debug.Log("Requesting classes from: " + url);
 
         using UnityWebRequest request = UnityWebRequest.Get(url);
@@ -474,7 +474,7 @@ public partial class APIHandler : MonoBehaviour
                 PlayerPrefs.DeleteKey("RememberMeFlag");
             }
 
-            string url = $"{Url}login";
+            string url = Url + Service.login;
             Debug.Log("url is" + url);
             LoginUserForceFully user = new LoginUserForceFully(email, password, true);
             string postData = user.ToJson();
@@ -528,7 +528,7 @@ public partial class APIHandler : MonoBehaviour
                 PlayerPrefs.DeleteKey("RememberedPassword");
                 PlayerPrefs.DeleteKey("RememberMeFlag");
             }
-            string url = $"{Url}login";
+            string url = Url + Service.login;
             Debug.Log("url is" + url);
             LoginUser user = new LoginUser(email, password);
             string postData = user.ToJson();
@@ -660,7 +660,7 @@ public partial class APIHandler : MonoBehaviour
         {
             User user = new User(userNameField.text, emailField.text, passwordRegistField.text, role, enrollmentField.text, schoolCode.captionText.text);
             string postData = user.ToJson();
-            string url = $"{Url}register";
+            string url = Url + Service.register;
             Debug.Log("url is" + url);
             using (UnityWebRequest request = new UnityWebRequest(url, "POST"))
             {
@@ -723,7 +723,7 @@ public partial class APIHandler : MonoBehaviour
 
             TeacherUser user = new TeacherUser(teacherUserNameField.text, teacherEmailField.text, teacherpasswordRegistField.text, role, teacherschoolCode.captionText.text, selectedClassesCSV);
             string postData = user.ToJson();
-            string url = $"{Url}register";
+            string url = Url + Service.register;
             Debug.Log("url is" + url);
             using (UnityWebRequest request = new UnityWebRequest(url, "POST"))
             {
@@ -768,7 +768,7 @@ public partial class APIHandler : MonoBehaviour
             errorMessage.SetActive(true);
             ForgotPassword user = new ForgotPassword(foregtEmailField.text);
             string postData = user.ToJson();
-            string url = $"{Url}forget-password";
+            string url = Url + Service.forgotPassword;
             Debug.Log("url is" + url + postData);
             using (UnityWebRequest request = new UnityWebRequest(url, "POST"))
             {
@@ -810,7 +810,7 @@ public partial class APIHandler : MonoBehaviour
     }
     IEnumerator SubmitEditClasses()
     {
-        string url = $"{Url}lectures/teacher/classes";
+        string url = Url + Service.updateClassess;
         Debug.Log("Updating classes at: " + url);
 
         // Convert the HashSet<string> to int[] (assuming your classIDs are convertible to int)
@@ -868,7 +868,7 @@ public partial class APIHandler : MonoBehaviour
 
     IEnumerator EditLecture()
     {
-        string url = $"{Url}lectures/" + lectureID + "/description";
+        string url = $"{Url}lectures/" + lectureID + Service.updateLecture;
         Debug.Log("Updating lecture at: " + url);
 
         string cleanText = Regex.Replace(it.text, @"<color=.*?>|</color>|\r|\n", "");
@@ -914,7 +914,7 @@ public partial class APIHandler : MonoBehaviour
     public IEnumerator StartLecture(string jsonData, AzureSpeechToText azureSpeechToText)
     {
         Debug.Log("start lecture" + jsonData);
-        string url = $"{Url}lectures/start";
+        string url = Url + Service.start_lecture;
 
         using (UnityWebRequest request = new UnityWebRequest(url, "POST"))
         {
@@ -1025,7 +1025,7 @@ public partial class APIHandler : MonoBehaviour
             class_id = instance.loginResponse.user.school_data.classes[instance.className.value].id
         };
 
-        string URL = $"{Url}broadcast/to-class";
+        string URL = Url + Service.message;
         string jsonData = JsonUtility.ToJson(data);
 
         Debug.Log("data to send " + URL + jsonData);
@@ -1056,7 +1056,7 @@ public partial class APIHandler : MonoBehaviour
     public IEnumerator SaveToServer(int classID, string titleName, string descreption)
     {
         MessageDataSave messageDataSave = new MessageDataSave(titleName, classID, loginResponse.user.id, descreption);
-        string URL = $"{Url}lectures/stop";
+        string URL = Url + Service.save_lecture;
         string jsonData = JsonUtility.ToJson(messageDataSave);
         Debug.Log("url is" + URL + jsonData);
         using (UnityWebRequest request = new UnityWebRequest(URL, "POST"))
@@ -1090,7 +1090,7 @@ public partial class APIHandler : MonoBehaviour
             yield break;
         }
         MessageDataSave messageDataSave = new MessageDataSave(titleName, classID, userID, descreption);
-        string URL = $"{Url}lectures/stop";
+        string URL = Url + Service.save_lecture;
         string jsonData = JsonUtility.ToJson(messageDataSave);
         Debug.Log("url is" + URL + jsonData);
         using (UnityWebRequest request = new UnityWebRequest(URL, "POST"))

@@ -137,7 +137,7 @@ public partial class DeepgramTranscription : MonoBehaviour
     {
         if (ws.State == WebSocketState.Open)
         {
-            string startRequest = "{ \"language\": \"en-US\", \"encoding\": \"linear16\", \"sample_rate\": 16000 }";
+            string startRequest = "{ \"language\": \"en-US\", \"encoding\": \"linear16\", \"sample_rate\": " + SAMPLE_RATE + " }";
             ws.SendText(startRequest);
         }
     }

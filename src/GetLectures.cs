@@ -92,7 +92,7 @@ public partial class GetLectures : MonoBehaviour
     {
         isRequestRunning = true;
 
-        string endpoint = role == "teacher" ? "lectures/teacher" : "lectures/student";
+        string endpoint = role == "teacher" ? Service.get_lecture : Service.get_lectureStudent;
         string url = $"{Service.baseUri}{endpoint}?user_id={UnityWebRequest.EscapeURL(userId)}";
 
         using (UnityWebRequest request = UnityWebRequest.Get(url))
