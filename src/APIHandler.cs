@@ -342,9 +342,7 @@ public partial class APIHandler : MonoBehaviour
         Connection.instance.studentName = loginResponse.user.name;
 
         GetLectures.instance.role = loginResponse.user.role.ToLower();
-        string userid = loginResponse.user.id.ToString() ?? "";
-
-        GetLectures.instance.userId = userid;
+        GetLectures.instance.userId = loginResponse.user.id.ToString();
         Connection.instance.UserId = loginResponse.user.id;
         Connection.instance.authToken = instance.loginResponse.token;
         GetLectures.instance.GetUserData();

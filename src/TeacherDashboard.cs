@@ -287,7 +287,6 @@ public class TeacherDashboard : MonoBehaviour
         Image icon = item.transform.GetChild(3).GetComponent<Image>(); // Icon image
 
 // --- Status & Color Logic ---
-        Button button = item.GetComponent<Button>(); // The main item's button
         Image backgroundImage = item.GetComponent<Image>(); // The main item's background image (if it has one)
 
         // A lecture counts as default by its title alone. A real lecture whose title equals
@@ -330,7 +329,7 @@ public class TeacherDashboard : MonoBehaviour
         if (lectureItem != null)
         {
             lectureItem.descreption = lecture.description;
-            lectureItem.lectureID = lecture.id.ToString() ?? "";
+            lectureItem.lectureID = lecture.id.ToString();
             lectureItem.prmotScreen = prmotScreen;
             lectureItem.descriptionInputField = descriptionInputField;
             lectureItem.descreptionText = descriptionText;
