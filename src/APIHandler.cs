@@ -233,13 +233,13 @@ public partial class APIHandler : MonoBehaviour
         {
             Destroy(child.gameObject);
         }
-        foreach (SchoolClass lecture in classList)
+        foreach (SchoolClass schoolClass in classList)
         {
             GameObject newContent = Instantiate(classesPrefab, parents);
-            var classnames = newContent.GetComponentInChildren<Text>();
-            classnames.text = lecture.name.ToString();
+            var classNameText = newContent.GetComponentInChildren<Text>();
+            classNameText.text = schoolClass.name.ToString();
             Button classButton = newContent.GetComponent<Button>();
-            string classId = lecture.id.ToString();
+            string classId = schoolClass.id.ToString();
             Transform tick = newContent.transform.Find("TickImage");
             if (tick != null)
                 tick.gameObject.SetActive(false); // Hide all by default

@@ -29,7 +29,7 @@ public partial class Connection : MonoBehaviour
 
 
 
-    public int subsCibedID = 0;
+    public int subscribedClassId = 0;
 
 
     public int UserId;
@@ -213,7 +213,7 @@ public partial class Connection : MonoBehaviour
 
             var innerMsg = JsonConvert.DeserializeObject<InnerMessage>(outerMsg.data);
 
-            if (innerMsg.classId == subsCibedID && isOngoing)
+            if (innerMsg.classId == subscribedClassId && isOngoing)
             {
                 Debug.Log($"💬 Message for Class {innerMsg.classId}: {innerMsg.message}");
                 descreption = descreption + innerMsg.message + "\n"; ;
@@ -225,7 +225,7 @@ public partial class Connection : MonoBehaviour
             }
             else
             {
-                Debug.Log($"⚠️ Ignored message for Class {innerMsg.classId}, current subscribed: {subsCibedID}");
+                Debug.Log($"⚠️ Ignored message for Class {innerMsg.classId}, current subscribed: {subscribedClassId}");
             }
         }
         catch (Exception ex)
@@ -329,7 +329,7 @@ public partial class Connection : MonoBehaviour
 
     public IEnumerator GetActiveClass(int classId)
     {
-        subsCibedID = classId;
+        subscribedClassId = classId;
 
 
         string url = Service.baseUri + Service.activeClass + "?socket_id=" + socketId;
@@ -352,13 +352,13 @@ public partial class Connection : MonoBehaviour
                 }
                 else
                 {
-                    StartCoroutine(SetActiveClass(subsCibedID));
+                    StartCoroutine(SetActiveClass(subscribedClassId));
                 }
             }
 
             else
             {
-                StartCoroutine(SetActiveClass(subsCibedID));
+                StartCoroutine(SetActiveClass(subscribedClassId));
             }
 
         }
@@ -434,12 +434,12 @@ public partial class Connection : MonoBehaviour
             {
                 Debug.Log("✅ Class deleted: " + req.downloadHandler.text);
                 StartCoroutine(GetActiveClassAgain());
-                StartCoroutine(SetActiveClass(subsCibedID ));
+                StartCoroutine(SetActiveClass(subscribedClassId ));
             }
             else
             {
                 Debug.LogError("❌ Delete failed: " + req.error + " | " + req.downloadHandler.text);
-                StartCoroutine(SetActiveClass(subsCibedID ));
+                StartCoroutine(SetActiveClass(subscribedClassId ));
             }
         }
     }
@@ -457,7 +457,7 @@ public partial class Connection : MonoBehaviour
                 var messageData = new
                 {
                     message = messageContent, // Message content
-                    classId=subsCibedID,
+                    classId=subscribedClassId,
                     userId=UserId,
                 };
 

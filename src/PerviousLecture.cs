@@ -58,7 +58,7 @@ public partial class PerviousLecture : MonoBehaviour
             Connection.instance.isOngoing = false;
             // The description is shown as one text entry per sentence split on periods; blank
             // pieces, such as after the final period, are dropped.
-            string[] arr = descreption.Split(".");
+            string[] sentences = descreption.Split(".");
 
             for (int i = 0; i < GenerateText.instance.parent.transform.childCount; i++)
             {
@@ -66,11 +66,11 @@ public partial class PerviousLecture : MonoBehaviour
             }
 
 
-            foreach (string splittedValue in arr)
+            foreach (string sentence in sentences)
             {
-                if (!string.IsNullOrWhiteSpace(splittedValue))
+                if (!string.IsNullOrWhiteSpace(sentence))
                 {
-                    GenerateText.instance.SetText(splittedValue);
+                    GenerateText.instance.SetText(sentence);
                 }
             }
         }

@@ -305,17 +305,17 @@ public class StudentDashboard : MonoBehaviour
         icon.enabled = true;
 
         // Store lecture data for access when item is selected
-        PerviousLecture lectureData = item.GetComponent<PerviousLecture>();
-        if (lectureData != null)
+        PerviousLecture previousLecture = item.GetComponent<PerviousLecture>();
+        if (previousLecture != null)
         {
-            lectureData.descreption = lecture.description;
-            lectureData.prmotScreen = prmotScreen;
-            lectureData.classId = lecture.class_id;
-            lectureData.nameOfClass = lecture.@class?.name;
+            previousLecture.descreption = lecture.description;
+            previousLecture.prmotScreen = prmotScreen;
+            previousLecture.classId = lecture.class_id;
+            previousLecture.nameOfClass = lecture.@class?.name;
 
             // Only set to true here; false relies on the prefab default for new items.
             if(lecture.status == "ongoing")
-                lectureData.ongoing = true;
+                previousLecture.ongoing = true;
         }
     }
 
