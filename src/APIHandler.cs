@@ -237,7 +237,7 @@ public partial class APIHandler : MonoBehaviour
         {
             GameObject newContent = Instantiate(classesPrefab, parents);
             var classNameText = newContent.GetComponentInChildren<Text>();
-            classNameText.text = schoolClass.name.ToString();
+            classNameText.text = schoolClass.name;
             Button classButton = newContent.GetComponent<Button>();
             string classId = schoolClass.id.ToString();
             Transform tick = newContent.transform.Find("TickImage");

@@ -64,7 +64,7 @@ public class TeacherRegistrationUI : MonoBehaviour
         foreach (var classInfo in classList)
         {
             GameObject gObj = Instantiate(classesPrefab, parents[0]);
-            gObj.GetComponentInChildren<Text>().text = classInfo.name.ToString();
+            gObj.GetComponentInChildren<Text>().text = classInfo.name;
 
             Button btn = gObj.GetComponent<Button>();
             // Captured per button, so each listener toggles only its own class id in
